@@ -1,0 +1,35 @@
+/*
+ * Builds Drive objects from the drive names UndeleteWrapper reports and returns them in an
+ * observable list for binding.
+ */
+using System.Collections.ObjectModel;
+using ValraRo.Model;
+
+namespace ValraRo.Services
+{
+    public class DriveManager
+    {
+        public DriveManager()
+        {
+            DriveListCollection = new ObservableCollection<Drive>();
+        }
+
+        private ObservableCollection<Drive> DriveListCollection { get; set; }
+
+        public ObservableCollection<Drive> GetDriveList()
+        {
+            var driveList = UndeleteWrapper.GetDrivesList();
+            Drive drive;
+
+            // Drives are appended to this instance's single collection, so a second call lists
+            // every drive again.
+            foreach (var driveString in driveList)
+            {
+                drive = new Drive();
+                drive.DriveLetter = driveString;
+                DriveListCollection.Add(drive);
+            }
+            return DriveListCollection;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenviRio.Interfaces
+{
+    public interface ISettingEntry
+    {
+        string Key { get; set; }
+        string Value { get; set; }
+    }
+}

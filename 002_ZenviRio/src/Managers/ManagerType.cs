@@ -1,0 +1,10 @@
+namespace ZenviRio.Managers
+{
+    public enum ManagerType
+    {
+        MANAGER_TYPE_XML,
+        MANAGER_TYPE_REGISTRY,
+        MANAGER_TYPE_MSACCESS,
+        MANAGER_TYPE_INI
+    }
+}
