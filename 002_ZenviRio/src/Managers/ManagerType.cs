@@ -5,6 +5,8 @@ namespace ZenviRio.Managers
         MANAGER_TYPE_XML,
         MANAGER_TYPE_REGISTRY,
         MANAGER_TYPE_MSACCESS,
-        MANAGER_TYPE_INI
+        MANAGER_TYPE_INI,
+        Ini = MANAGER_TYPE_INI,
+        Dictionary = MANAGER_TYPE_XML
     }
 }

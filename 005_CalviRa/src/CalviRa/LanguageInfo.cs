@@ -23,9 +23,9 @@ namespace CalviRa
         private string filePath = null;
         private Dictionary<string, string> entries = new Dictionary<string, string>();
         private LanguageInfo backupLanguage = null;
-        public string TorteTroFilePath;
-        public string TorteTroFileName;
-        public int TorteTroVersion = 0;
+        public string AbCoreFilePath;
+        public string AbCoreFileName;
+        public int AbCoreVersion = 0;
 
         private string languageCultureName;
         private string languageSubcultureName;

@@ -15,11 +15,12 @@ namespace ZenviRio.Managers.Impl
         private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Not implemented for MANAGER_TYPE_INI
+        /// Keeps the settings in the application's folder of the (local) application data, as the XmlManager does
         /// </summary>
         public bool Init(string appName, SettingsKeeper instance, bool useLocalAppdata = true)
         {
-            throw new NotImplementedException("Not implemented for IniManager");
+            var folder = Environment.GetFolderPath(useLocalAppdata ? Environment.SpecialFolder.LocalApplicationData : Environment.SpecialFolder.ApplicationData);
+            return Init(appName, Path.Combine(folder, SettingsKeeper.COMPANY_NAME, appName));
         }
 
         /// <summary>
