@@ -1,4 +1,3 @@
-using SettingsKeeper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
