@@ -345,6 +345,7 @@ namespace ZenviRio
 		public static bool RemoveSettingsFile(Managers.ManagerType type, string appName)
 		{
 			var manager = ManagerFactory.CreateManager(type, appName);
+			manager.Init(appName, null, true);
 			return manager.RemoveSettingsFile(appName);
 		}
 
@@ -357,6 +358,7 @@ namespace ZenviRio
 		public static bool CreateNewSettingsFile(Managers.ManagerType type, string appName, bool overwriteExistingFile)
 		{
 			var manager = ManagerFactory.CreateManager(type, appName);
+			manager.Init(appName, null, true);
 			return manager.CreateNewSettingsFile(appName, overwriteExistingFile);
 		}
 
