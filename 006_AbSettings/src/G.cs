@@ -693,11 +693,17 @@ namespace AbSettings
         {
             string appDir = GetAppDirectory();
             string checkfile = Path.Combine(appDir, "abportable.txt");
-            if ((System.IO.File.Exists(checkfile)) && (!checkfile.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles))) && (!checkfile.Contains(ProgramFilesx86())))
+            if ((System.IO.File.Exists(checkfile)) && (!IsInFolder(checkfile, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles))) && (!IsInFolder(checkfile, ProgramFilesx86())))
             {
                 return true;
             }
             return false;
+        }
+
+        // a host without a Program Files folder (empty path or no variable) holds no program in it
+        private static bool IsInFolder(string path, string folder)
+        {
+            return !string.IsNullOrEmpty(folder) && path.Contains(folder);
         }
 
 

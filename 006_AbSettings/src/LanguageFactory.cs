@@ -262,7 +262,7 @@ namespace AbSettings
                         {
                             string writtenvalue = lng.GetEntry(kv.Key);
                             if (string.IsNullOrEmpty(writtenvalue))
-                                lng.Entries.Add(kv.Key, kv.Value);
+                                lng.Entries[kv.Key] = kv.Value;
                         }
                         else
                         {
