@@ -28,7 +28,7 @@ namespace AlbeLix.Collections
 			{
 				if (!string.IsNullOrEmpty(arg))
 				{
-					if (!arg.Contains("="))
+					if (!arg.Contains("=") && string.IsNullOrEmpty(s))
 					{
 						if (dict.ContainsKey(arg))
 							dict.Remove(arg);
