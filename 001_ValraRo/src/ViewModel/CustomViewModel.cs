@@ -146,7 +146,7 @@ namespace ValraRo.ViewModel
             });
             GoBackCommand = new DelegateCommand(delegate
             {
-                Model.MainModel.Instance.FormSwitcher.ShowForm(new Overview(), FormSwitcher.MoveingTypes.Backward);
+                Model.MainModel.Instance.FormSwitcher.ShowForm(new Overview(), AbGui.FormSwitcher.MoveingTypes.Backward);
             });
         }
         #endregion
