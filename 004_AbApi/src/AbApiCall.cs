@@ -22,7 +22,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Diagnostics.Contracts;
-using AbAlnetor;
 using System.Text;
 using AbApi.Handlers;
 using AbGui.Models;
