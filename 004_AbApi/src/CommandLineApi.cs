@@ -40,7 +40,7 @@ namespace AbApi
                     api.data.Add("uninstalling", "true");
                     // The call runs on a pool thread, and this thread waits on the handle that
                     // ApiCallFinished sets.
-                    ThreadPool.QueueUserWorkItem(param0 => api.Call(false)); // do not block
+                    ThreadPool.QueueUserWorkItem(param0 => api.Call(true)); // do not block
                     // If ApiCallFinished is never raised, the wait times out after 15000 ms and
                     // shutdown goes ahead anyway.
                     waitingHandle.WaitOne(15000);
