@@ -9,11 +9,8 @@
  */
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using ValraRo.Logic;
 using ValraRo.Model;
 using ValraRo.Properties;
-using ValraRo.Settings;
-using ValraRo.View.Element;
 using AbSettings;
 using Shell32;
 
