@@ -3,7 +3,8 @@
  * by LanguageFactory.FillInstance from the current language file (by name or Prefix + name),
  * else from their DefaultValue, or their German attribute when the language is German. The one
  * instance is filled again when G's language changes, then raises CurrentLanguageChanged, so
- * subscribers of the instance keep hearing of every change.
+ * subscribers of the instance keep hearing of every change, and PropertyChanged for all its texts,
+ * so the views bound to them show the new ones at once.
  */
 using System;
 using System.ComponentModel;
@@ -11,7 +12,7 @@ using AbSettings;
 
 namespace ValraRo
 {
-    public class Language
+    public class Language : INotifyPropertyChanged
     {
         public const string Prefix = "ValraRo.";
 
@@ -32,6 +33,8 @@ namespace ValraRo
 
         public event EventHandler CurrentLanguageChanged;
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
         private Language()
         {
             LanguageFactory.FillInstance(typeof(Language), this, Prefix);
@@ -44,6 +47,11 @@ namespace ValraRo
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
+            }
+            var propertyChanged = PropertyChanged;
+            if (propertyChanged != null)
+            {
+                propertyChanged(this, new PropertyChangedEventArgs(string.Empty));
             }
         }
 
@@ -119,5 +127,121 @@ namespace ValraRo
         [DefaultValue("The scan was canceled.")]
         [German("Die Suche wurde abgebrochen.")]
         public string SubProgressScanCanceled { get; set; }
+
+        [DefaultValue("Where were the files deleted?")]
+        [German("Wo wurden die Dateien gelöscht?")]
+        public string DrivesTitle { get; set; }
+
+        [DefaultValue("Which files are you looking for?")]
+        [German("Welche Dateien suchen Sie?")]
+        public string FileTypesTitle { get; set; }
+
+        [DefaultValue("Next")]
+        [German("Weiter")]
+        public string NextButton { get; set; }
+
+        [DefaultValue("Back")]
+        [German("Zurück")]
+        public string BackButton { get; set; }
+
+        [DefaultValue("Enter the file extensions to search for, for example pdf.")]
+        [German("Geben Sie die gesuchten Dateiendungen ein, zum Beispiel pdf.")]
+        public string CustomFilterDescription { get; set; }
+
+        [DefaultValue("Add")]
+        [German("Hinzufügen")]
+        public string AddButton { get; set; }
+
+        [DefaultValue("Remove")]
+        [German("Entfernen")]
+        public string RemoveButton { get; set; }
+
+        [DefaultValue("Clear list")]
+        [German("Liste leeren")]
+        public string ClearListButton { get; set; }
+
+        [DefaultValue("How should the drives be searched?")]
+        [German("Wie sollen die Laufwerke durchsucht werden?")]
+        public string ScanMethodTitle { get; set; }
+
+        [DefaultValue("Deep scan (takes longer and finds more)")]
+        [German("Tiefensuche (dauert länger und findet mehr)")]
+        public string DeepScanOption { get; set; }
+
+        [DefaultValue("Also list the files in the recycle bin")]
+        [German("Auch die Dateien im Papierkorb auflisten")]
+        public string RecycleBinOption { get; set; }
+
+        [DefaultValue("Start scan")]
+        [German("Suche starten")]
+        public string StartScanButton { get; set; }
+
+        [DefaultValue("The scan is about to start.")]
+        [German("Die Suche beginnt gleich.")]
+        public string AdvertisingText { get; set; }
+
+        [DefaultValue("File")]
+        [German("Datei")]
+        public string FileColumn { get; set; }
+
+        [DefaultValue("Size")]
+        [German("Größe")]
+        public string SizeColumn { get; set; }
+
+        [DefaultValue("State")]
+        [German("Zustand")]
+        public string StateColumn { get; set; }
+
+        [DefaultValue("Cancel")]
+        [German("Abbrechen")]
+        public string CancelButton { get; set; }
+
+        [DefaultValue("Scan again")]
+        [German("Erneut suchen")]
+        public string RescanButton { get; set; }
+
+        [DefaultValue("Restore selected files")]
+        [German("Ausgewählte Dateien wiederherstellen")]
+        public string RecoverButton { get; set; }
+
+        [DefaultValue("Restoring the files...")]
+        [German("Die Dateien werden wiederhergestellt...")]
+        public string RestoreRunning { get; set; }
+
+        [DefaultValue("The files were restored.")]
+        [German("Die Dateien wurden wiederhergestellt.")]
+        public string RestoreReady { get; set; }
+
+        [DefaultValue("Target folder:")]
+        [German("Zielordner:")]
+        public string RestoreTargetFolder { get; set; }
+
+        [DefaultValue("Open folder")]
+        [German("Ordner öffnen")]
+        public string OpenFolderButton { get; set; }
+
+        [DefaultValue("Back to start")]
+        [German("Zurück zum Start")]
+        public string ToStartButton { get; set; }
+
+        [DefaultValue("Settings")]
+        [German("Einstellungen")]
+        public string SettingsTitle { get; set; }
+
+        [DefaultValue("Language")]
+        [German("Sprache")]
+        public string LanguageLabel { get; set; }
+
+        [DefaultValue("Check for updates automatically")]
+        [German("Automatisch nach Updates suchen")]
+        public string AutomaticUpdatesOption { get; set; }
+
+        [DefaultValue("Check for updates now")]
+        [German("Jetzt nach Updates suchen")]
+        public string CheckForUpdatesLink { get; set; }
+
+        [DefaultValue("Your language is missing? Help to translate")]
+        [German("Ihre Sprache fehlt? Helfen Sie beim Übersetzen")]
+        public string LanguageMissingLink { get; set; }
     }
 }
