@@ -2,7 +2,8 @@
  * Code-behind for the settings window, which is owned by the application's main window. Its link
  * handlers call C.CheckForUpdates, hand the log file's directory to Helper.CreateProcess, or start
  * the translation editor from the application directory. The wait cursor is set before each
- * synchronous call and reset after it, so it shows only while the call blocks the UI thread.
+ * synchronous call and reset after it, so it shows only while the call blocks the UI thread. The
+ * links' texts are no bindable properties, so they are set here and again when the language changes.
  */
 using System;
 using System.IO;
@@ -24,6 +25,15 @@ namespace ValraRo.View.Windows
         {
             Owner = Application.Current.MainWindow;
             InitializeComponent();
+            SetLinkTexts(null, EventArgs.Empty);
+            C.L.CurrentLanguageChanged += SetLinkTexts;
+            Closed += delegate { C.L.CurrentLanguageChanged -= SetLinkTexts; };
+        }
+
+        private void SetLinkTexts(object sender, EventArgs e)
+        {
+            m_checkUpdatesLink.Text = C.L.CheckForUpdatesLink;
+            m_languageMissingLink.Text = C.L.LanguageMissingLink;
         }
 
         private void CheckUpdates(object sender, EventArgs e)
