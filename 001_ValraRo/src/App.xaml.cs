@@ -7,6 +7,7 @@
  * and shows the overview in it. With automatic updates on, an update check runs in the background.
  */
 using System;
+using System.Linq;
 using System.Windows;
 using AbApi;
 using AbGui;
@@ -34,7 +35,8 @@ namespace ValraRo
             {
                 G.log(commandLineError);
             }
-            if (Dispatcher.HasShutdownStarted)
+            // Application.Shutdown only queues the end, so -uninstall itself stops the start here.
+            if (e.Args.Contains("-uninstall"))
             {
                 return;
             }
@@ -58,7 +60,7 @@ namespace ValraRo
 
             if (G.AutomaticUpdatesEnabled)
             {
-                C.CheckForUpdates(false);
+                C.CheckForUpdates(true);
             }
         }
     }

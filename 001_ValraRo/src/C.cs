@@ -1,7 +1,7 @@
 /*
  * Short ways to the program's texts (L) and its own settings (S), and the update check: an
- * ApplicationTemplateApiCall runs on a pool thread, marked as a manual check when the user asked
- * for it.
+ * ApplicationTemplateApiCall runs on a pool thread, marked as a manual check unless the start
+ * runs it automatically.
  */
 using System;
 using System.Threading;
@@ -21,10 +21,10 @@ namespace ValraRo
             get { return Properties.Settings.Default; }
         }
 
-        public static void CheckForUpdates(bool manual)
+        public static AbApi.AbApiCall CheckForUpdates(bool automatic)
         {
             var call = new ApplicationTemplateApiCall();
-            if (manual)
+            if (!automatic)
             {
                 call.IsManualUpdateCheck = true;
             }
@@ -40,6 +40,7 @@ namespace ValraRo
                     G.log(ex);
                 }
             });
+            return call;
         }
     }
 }

@@ -1,12 +1,13 @@
 /*
  * Restores the files of ToRestoreCollection into TargetFolder on a BackgroundWorker, starting as
  * soon as the collection is set. A recycle bin item is copied from its item in the bin
- * (ProcessViewModel.Instance.RecycleDictionary), a row paired from the bin's info and data entries
- * is recovered from its data entry under its decoded name, and every other file through
- * UndeleteWrapper.RecoverFile under its own name. A name already taken in the folder gets a
- * number, as in "report (2).txt". Each file counts its tries in RestoreTryCount and keeps where it
- * landed in NewPath. Counter counts the files tried and FinishedRestoredCollection holds those that
- * landed; both change on the thread that set the collection, through its SynchronizationContext.
+ * (ProcessViewModel.Instance.RecycleDictionary, keyed by its data file's path), a row paired from
+ * the bin's info and data entries is recovered from its data entry under its decoded name, and
+ * every other file through UndeleteWrapper.RecoverFile under its own name. A name already taken
+ * in the folder gets a number, as in "report (2).txt". Each file counts its tries in
+ * RestoreTryCount and keeps where it landed in NewPath. Counter counts the files tried and
+ * FinishedRestoredCollection holds those that landed; both change on the thread that set the
+ * collection, through its SynchronizationContext.
  */
 using System;
 using System.Collections.Generic;
@@ -119,14 +120,14 @@ namespace ValraRo
                 }
 
                 FolderItem item;
-                if (file.DataFile != null)
-                {
-                    UndeleteWrapper.RecoverFile(file.DataFile.FileId, newPath);
-                }
-                // Items of the bin carry no id of the engine.
-                else if (file.FileId == 0 && ProcessViewModel.Instance.RecycleDictionary.TryGetValue(file.Path, out item))
+                // Items of the bin carry no id of the engine; their data file names the item.
+                if (file.DataFile != null && ProcessViewModel.Instance.RecycleDictionary.TryGetValue(file.DataFile.Path, out item))
                 {
                     System.IO.File.Copy(item.Path, newPath);
+                }
+                else if (file.DataFile != null)
+                {
+                    UndeleteWrapper.RecoverFile(file.DataFile.FileId, newPath);
                 }
                 else
                 {

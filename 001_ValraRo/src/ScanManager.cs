@@ -113,7 +113,7 @@ namespace ValraRo
         public void StartScan(bool deep)
         {
             _context = SynchronizationContext.Current;
-            // The Filter getter appends FilterCollection to the stored text on every read.
+            // The Filter getter joins FilterCollection's entries, each a list of "ext|".
             _filter = ProcessViewModel.Instance.Filter;
             var drives = new List<Drive>(ProcessViewModel.Instance.Drives ?? new ObservableCollection<Drive>());
             ScanCollection.Clear();
@@ -275,7 +275,9 @@ namespace ValraRo
                 CancelRecycleScan = true;
             }
             IsDecoding = false;
-            IsRecycleBinScanning = false;
+            // Raised even when it was false already: the scan screen writes its last state on it.
+            _isRecycleBinScanning = false;
+            InvokePropertyChanged("IsRecycleBinScanning");
             Finish();
         }
 
@@ -322,8 +324,9 @@ namespace ValraRo
         }
 
         /// <summary>
-        /// As for the recycle bin: with a filter set, a file needs an extension that the filter text
-        /// holds, without its dot (here in any case). The engine's paths have backslashes.
+        /// As for the recycle bin: with a filter set, a file needs an extension that is one of the
+        /// filter text's extensions, without its dot (here in any case). The engine's paths have
+        /// backslashes.
         /// </summary>
         private bool PassesFilter(string path)
         {
@@ -332,7 +335,7 @@ namespace ValraRo
                 return true;
             }
             string extension = Path.GetExtension(path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1));
-            return !string.IsNullOrEmpty(extension) && _filter.IndexOf(extension.Substring(1), StringComparison.OrdinalIgnoreCase) >= 0;
+            return !string.IsNullOrEmpty(extension) && ("|" + _filter).IndexOf("|" + extension.Substring(1) + "|", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private void OnContext(Action action)

@@ -34,6 +34,7 @@ namespace Tests.AbSettings
         {
             G.Sk = null; G.s_bugReporter = null; G.LogHistory.Clear();
             foreach (var f in new[] { "s_language", "_m_aft", "_affiliate" }) typeof(G).GetField(f, Priv).SetValue(null, null);
+            foreach (var e in typeof(G).GetEvents()) typeof(G).GetField(e.Name, Priv).SetValue(null, null);
         }
 
         protected static void SetLanguage(LanguageInfo li) { typeof(G).GetField("s_language", Priv).SetValue(null, li); }
@@ -76,7 +77,6 @@ namespace Tests.AbSettings
             paths.Add(G.GetLocalAppDataPath()); paths.Add(G.GetAppDataPath());
             foreach (var d in paths) if (Directory.Exists(d)) Directory.Delete(d, true);
             ResetG();
-            foreach (var e in typeof(G).GetEvents()) typeof(G).GetField(e.Name, Priv).SetValue(null, null);
             Thread.CurrentThread.CurrentCulture = _culture; Thread.CurrentThread.CurrentUICulture = _uiCulture;
         }
     }

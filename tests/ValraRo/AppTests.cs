@@ -61,6 +61,24 @@ namespace Tests.ValraRo
         }
 
         [Fact]
+        public void CustomTypes_ASecondVisitReplacesTheFirstVisitsEntry()
+        {
+            var documents = Filter.getFilterString(Filter.DocumentsFilter);
+            ProcessViewModel.Instance.FilterCollection.Add(documents);
+            foreach (var types in new[] { new[] { "log", "md" }, new[] { "md" } })
+            {
+                var vm = new CustomViewModel();
+                vm.ClearListCommand.Execute(null);
+                foreach (var type in types)
+                {
+                    vm.CustomCollection.Add(type);
+                }
+                vm.SetCustomFilter(); // what the Next button does before it shows the scan methods
+            }
+            Assert.Equal(new[] { documents, "md|" }, ProcessViewModel.Instance.FilterCollection);
+        }
+
+        [Fact]
         public void FilterTexts_SplitBackIntoTheirTypes()
         {
             Assert.Equal("doc|pdf|", Filter.getFilterString(new[] { "doc", "pdf" }));
@@ -134,6 +152,31 @@ namespace Tests.ValraRo
             AppInformationFactory.InitializeSettings(G.LicenseType, C.S.Properties);
             Assert.Equal("ValraRo|ValraRo", G.S.AppName + "|" + G.S.ApplicationTitle);
             Assert.Equal(C.S.Year + " (" + C.S.AppVersion + ")", new SettingsViewModel().Version);
+        }
+
+        [Fact]
+        public void UpdateCheck_IsManualUnlessTheStartRunsIt()
+        {
+            Assert.True(C.CheckForUpdates(false).IsManualUpdateCheck); // the settings window's link
+            Assert.False(C.CheckForUpdates(true).IsManualUpdateCheck); // the start's background check
+        }
+
+        [Fact]
+        public void LanguageMissingLink_StartsTheEditorBesideTheProgram()
+        {
+            string log = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("CALVIRA_EDITOR_LOG", log);
+            try
+            {
+                // As the settings window's link starts it while default.lang is missing.
+                System.Diagnostics.Process.Start(Path.Combine(G.GetAppDirectory(), "CalviRaEditor.exe"), "default").WaitForExit();
+                Assert.Equal("default" + Environment.NewLine, System.IO.File.ReadAllText(log));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CALVIRA_EDITOR_LOG", null);
+                System.IO.File.Delete(log);
+            }
         }
 
         [Theory]

@@ -171,6 +171,49 @@ namespace Tests.ValraRo
         }
 
         [Fact]
+        public void ScanTakesTheFilterChosenNow_ByWholeExtensions()
+        {
+            Put("drives/C/table.csv", "1,2");
+            Put("drives/C/Program.cs", "class P {}");
+            Put("drives/C/pic.png", "png");
+            Put("drives/C/song.mp3", "mp3");
+
+            var documents = Scan(false, Filter.getFilterString(Filter.DocumentsFilter), false);
+            Assert.Equal(new[] { @"C:\table.csv" }, documents.ScanCollection.Select(f => f.Path));
+
+            // Back to the overview: documents unticked, pictures and music ticked.
+            ProcessViewModel.Instance.FilterCollection.Clear();
+            ProcessViewModel.Instance.FilterCollection.Add(Filter.getFilterString(Filter.imagesFilter));
+            var media = Scan(false, Filter.getFilterString(Filter.VideoAudioFilter), false);
+            Assert.Equal(new[] { @"C:\pic.png", @"C:\song.mp3" }, media.ScanCollection.Select(f => f.Path).OrderBy(p => p));
+        }
+
+        // The scan screen writes "Scan finished" or "Scan canceled" only when IsRecycleBinScanning
+        // turns false, also for a scan without the recycle bin and after a cancel while decoding.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ScanScreenIsToldTheScanEnded(bool cancelWhileDecoding)
+        {
+            Put("drives/C/a.txt", "a");
+            Put("drives/C/b.txt", "b");
+            var names = new System.Collections.Generic.List<string>();
+
+            var scan = Scan(false, null, false, (s, name) =>
+            {
+                names.Add(name);
+                if (cancelWhileDecoding && name == "FileCounter" && s.FileCounter == 1)
+                {
+                    s.DecoderBackgroundWorker.CancelAsync();
+                }
+            });
+
+            Assert.Equal(cancelWhileDecoding, scan.DecoderCanceled);
+            Assert.Equal("IsRecycleBinScanning", names[names.LastIndexOf("IsActiveProcess") - 1]);
+            Assert.False(scan.IsRecycleBinScanning);
+        }
+
+        [Fact]
         public void CancelStopsTheScan()
         {
             Put("drives/C/a.txt", "a");
@@ -212,7 +255,7 @@ namespace Tests.ValraRo
 
         [Theory]
         [InlineData(null, "/home/u/notes|/home/u/pic.png|/home/u/docs/report.docx")]
-        [InlineData("docx|", "/home/u/docs/report.docx")]
+        [InlineData("pngx|docx|", "/home/u/docs/report.docx")]
         public void RecycleBinIsListed(string filter, string expected)
         {
             Trash("report.docx", "/home/u/docs/report.docx", "words");
@@ -222,7 +265,7 @@ namespace Tests.ValraRo
             var scan = Scan(false, filter, true);
 
             Assert.Equal(expected, string.Join("|", scan.ScanCollection.Select(f => f.Path)));
-            Assert.Equal(scan.ScanCollection.Select(f => f.Path), ProcessViewModel.Instance.RecycleDictionary.Keys);
+            Assert.Equal(scan.ScanCollection.Select(f => f.DataFile.Path), ProcessViewModel.Instance.RecycleDictionary.Keys);
             Assert.All(scan.ScanCollection, f => Assert.Equal(Language.Instance.RecycleBinState, f.State));
             Assert.Equal(scan.RecycleBinItems, scan.RecycleBinCounter);
         }
@@ -235,6 +278,7 @@ namespace Tests.ValraRo
             Put("drives/C/$Recycle.Bin/S-1/$RAB12.txt", "hello report");
             Put("drives/C/other.txt", "other");
             Trash("pic.png", "/home/u/pic.png", "png bytes");
+            Trash("pic.2.png", "/home/u/pic.png", "later png"); // deleted again from the same place
             Put("restored/a.txt", "older a");
             var scan = Scan(false, null, true);
             var chosen = new ObservableCollection<DeletedFile>(scan.ScanCollection.Where(f => f.Path != @"C:\other.txt"));
@@ -251,9 +295,9 @@ namespace Tests.ValraRo
             restore.ToRestoreCollection = chosen;
             Assert.True(done.Wait(30000));
 
-            Assert.Equal(3, chosen.Count);
-            Assert.Equal("plain a|older a|hello report|png bytes",
-                string.Join("|", Read("restored/a (2).txt"), Read("restored/a.txt"), Read("restored/report.txt"), Read("restored/pic.png")));
+            Assert.Equal(4, chosen.Count);
+            Assert.Equal("plain a|older a|hello report|later png|png bytes",
+                string.Join("|", Read("restored/a (2).txt"), Read("restored/a.txt"), Read("restored/report.txt"), Read("restored/pic.png"), Read("restored/pic (2).png")));
             Assert.Equal(chosen, restore.FinishedRestoredCollection);
             Assert.Equal(Path.Combine(_dir, "restored", "a (2).txt"), chosen[0].NewPath);
             Assert.All(chosen, f => Assert.Equal(1, f.RestoreTryCount));

@@ -50,7 +50,7 @@ namespace ValraRo.Services
                     }
                     currentFileExtension = currentFileExtension.Remove(0, 1); //get rid of dot
 
-                    if (!ProcessViewModel.Instance.Filter.Contains(currentFileExtension))
+                    if (!("|" + ProcessViewModel.Instance.Filter).Contains("|" + currentFileExtension + "|"))
                     {
                         continue;
                     }
@@ -62,8 +62,11 @@ namespace ValraRo.Services
                 deletedFile.FileSize = CalculateToSuitableSizeUnit((UInt32)fi.Size);
                 deletedFile.IsRestorable = true;
                 deletedFile.State = Language.Instance.RecycleBinState;
+                // Keyed by the item's own path in the bin, as items deleted from one place share
+                // their original path.
+                deletedFile.DataFile = new Model.File { Path = fi.Path };
                 files.Add(deletedFile);
-                ProcessViewModel.Instance.RecycleDictionary.Add(deletedFile.Path, fi);
+                ProcessViewModel.Instance.RecycleDictionary.Add(fi.Path, fi);
             }
 
             return files;

@@ -114,27 +114,7 @@ namespace ValraRo.ViewModel
 
             SetCustomFilterCommand = new DelegateCommand(() =>
             {
-                foreach (string item in ProcessViewModel.Instance.FilterCollection)
-                {
-                    string[] array = new string[item.Length];
-                    array = item.Split(new string[]{"|"}, System.StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string str in array)
-                    {
-                        if (CustomCollection.Contains(str))
-                            CustomCollection.Remove(str);
-                    }
-                }
-                
-                ProcessViewModel.Instance.CustomFilterStrings = new string[CustomCollection.Count];
-                int i = 0;
-                foreach (string item in CustomCollection)
-                {
-                    ProcessViewModel.Instance.CustomFilterStrings[i] = item;
-                    i++;
-                }
-
-                ProcessViewModel.Instance.FilterCollection.Add(Model.Filter.getFilterString(ProcessViewModel.Instance.CustomFilterStrings));
-
+                SetCustomFilter();
                 Model.MainModel.Instance.FormSwitcher.ShowForm(new ScanMethodView());
 
 
@@ -150,6 +130,35 @@ namespace ValraRo.ViewModel
             });
         }
         #endregion
+
+        /// <summary>
+        /// Replaces the custom entry of an earlier visit in FilterCollection by the types of
+        /// CustomCollection that the other entries don't hold.
+        /// </summary>
+        public void SetCustomFilter()
+        {
+            ProcessViewModel.Instance.FilterCollection.Remove(Model.Filter.getFilterString(ProcessViewModel.Instance.CustomFilterStrings));
+            foreach (string item in ProcessViewModel.Instance.FilterCollection)
+            {
+                string[] array = new string[item.Length];
+                array = item.Split(new string[]{"|"}, System.StringSplitOptions.RemoveEmptyEntries);
+                foreach (string str in array)
+                {
+                    if (CustomCollection.Contains(str))
+                        CustomCollection.Remove(str);
+                }
+            }
+            
+            ProcessViewModel.Instance.CustomFilterStrings = new string[CustomCollection.Count];
+            int i = 0;
+            foreach (string item in CustomCollection)
+            {
+                ProcessViewModel.Instance.CustomFilterStrings[i] = item;
+                i++;
+            }
+
+            ProcessViewModel.Instance.FilterCollection.Add(Model.Filter.getFilterString(ProcessViewModel.Instance.CustomFilterStrings));
+        }
 
         public void CombineFilters()
         {

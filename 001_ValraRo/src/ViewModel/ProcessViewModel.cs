@@ -68,21 +68,21 @@ namespace ValraRo.ViewModel
         }
 
         /// <summary>
-        /// Holds the text that GetFilter appends to; setting Filter writes it directly.
+        /// Holds the text that GetFilter builds; setting Filter writes it directly.
         /// </summary>
         private string _filter;
         public string Filter
         {
             get
             {
-                // A read does not just return _filter: it goes through GetFilter, which also
-                // changes _filter, and it raises no notification.
+                // A read does not just return _filter: it goes through GetFilter, which builds
+                // _filter anew, and it raises no notification.
                 return GetFilter();
             }
             set
             {
-                // Compares against the stored text, which after any read already includes the
-                // appended FilterCollection entries.
+                // Compares against the stored text, which after any read is the FilterCollection
+                // entries joined.
                 if (_filter == value) return;
                 _filter = value;
                 InvokePropertyChanged("Filter");
@@ -280,13 +280,13 @@ namespace ValraRo.ViewModel
         }
 
         /// <summary>
-        /// Appends every FilterCollection entry, in collection order, onto the current _filter and
-        /// stores the result there. With _filter null and entries "A" and "B", the first read
-        /// returns "AB" and the second "ABAB". With an empty collection it returns _filter
-        /// unchanged, possibly null.
+        /// Joins every FilterCollection entry, in collection order, and stores the result in
+        /// _filter. With entries "A" and "B", every read returns "AB". With an empty collection it
+        /// returns null.
         /// </summary>
         private string GetFilter()
         {
+            _filter = null;
             foreach (string filter in FilterCollection)
                 _filter += filter;
 
