@@ -227,7 +227,7 @@ namespace AbWpfRegistration
                         {
                             return;
                         }
-                        var apiUrl = $"https://vendor.example/k/api.do?action=isActive&email={Uri.EscapeDataString(CurrentUser.email ?? string.Empty)}";
+                        var apiUrl = $"{LiteRegistrationManager.ServerUrl.TrimEnd('/')}/api.do?action=isActive&email={Uri.EscapeDataString(CurrentUser.email ?? string.Empty)}";
                         var responseFromServer = AlbeLix.Internet.InternetTools.DownloadURL(apiUrl);
 
                         if (string.IsNullOrEmpty(responseFromServer))

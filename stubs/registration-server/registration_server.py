@@ -1,9 +1,10 @@
 #!/usr/bin/env python3
-"""Stand-in for the vendor's registration (licence) server, which LiteRegistrationManager asks.
+"""Stand-in for the vendor's registration (licence) server, which LiteRegistrationManager and the
+registration dialog (MainWindow) ask.
 
-It always refuses: nobody is in the newsletter or registered (api.do?action=isInNewsletter and
-checkreg.php answer "false"), no activation code is valid (action=checkCode answers
-"provided_code_invalid") and every request for an activation link is refused
+It always refuses: nobody is active, in the newsletter or registered (api.do?action=isActive,
+action=isInNewsletter and checkreg.php answer "false"), no activation code is valid
+(action=checkCode answers "provided_code_invalid") and every request for an activation link is refused
 (action=requestActivationLink answers "request_invalid").
 
 Start: python3 stubs/registration-server/registration_server.py [port]   (port 0 or none: a free one)
@@ -14,6 +15,7 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
 
 REFUSALS = {
+    "isActive": "false",
     "isInNewsletter": "false",
     "checkCode": "provided_code_invalid",
     "requestActivationLink": "request_invalid",
