@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using AbLiteRegistration;
@@ -97,6 +98,28 @@ namespace Tests.AbWpfRegistration
             LiteRegistrationManager.ServerUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
             Assert.Equal(RegistrationCodeQualifier.request_failed, lrm.RequestRegistrationEmailWithActivationLink(user, null));
+        }
+    }
+
+    public class DialogTextsTests
+    {
+        // the keys MainWindow reads, and the texts of EmailInvalidFeedback, which it shows
+        static readonly string[] Keys = ("Window.Title Label.Intro Label.Intro.CheckingForAutomaticInternetActivation Success.KnownCustomer"
+            + " Success.AlreadyRegisteredForProduct Button.Register Button.RegisterUsingKey Label.WaitingUntilOpenMailClick Label.Code"
+            + " Label.UnlockingTextRequestSupport Label.FirstName Label.LastName Button.Cancel Link.NoInternetConnection Checkbox.Terms"
+            + " Link.Terms Link.PrivacyPolicy Link.Skip Label.TermsWarning RequestValid.Notify RequestInvalid SupportEmail"
+            + " Label.ThanksForActivating Label.PleaseRegister Message.Code.Invalid Message.Code.Valid Label.UnlockingText").Split(' ')
+            .Select(k => "AbLiteRegistrationGUI." + k).Concat(("AbNewsletterAbo.EmailText AbNewsletterAbo.InvalidEmail AbNewsletterAbo.SpamEmail"
+            + " AbNewsletterAbo.NeedInternetAccessToRegister AbBugReporter.failure LiteReg.NoInternet.Agb LiteReg.NoInternet.Privacy").Split(' '))
+            .Select(k => "AbCore." + k).ToArray();
+
+        [Theory]
+        [InlineData("en")]
+        [InlineData("de")]
+        public void ShippedCoreFiles_HoldEveryTextOfTheDialog(string culture)
+        {
+            var lang = new global::CalviRa.CalviRa(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValraRoLang")).GetLanguage(culture, null, false);
+            Assert.All(Keys, k => Assert.True(lang.Entries.ContainsKey(k) && lang.Entries[k].Length > 0, k));
         }
     }
 }
