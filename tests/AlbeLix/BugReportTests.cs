@@ -34,8 +34,14 @@ namespace Tests.AlbeLix
                     Lines("Type:System.ArgumentException", "Message:inner", "Source:", "StackTrace:")),
                 Lines("a@b.de", "guid"),
                 Lines("Application:App", "VersionNumber:1.5", "Language:de", "LicenseType:Lite", "Affiliate:af", "BuildId:b1", "BuildNumber:7"),
-                Lines("Family:F", "Message:E", "Version:10.0", "StackTrace:D", "Architecture:64", "Revision:3", "Language:de-DE", "ServicePack:1", "NetVersions:v2.0, v4")), text);
+                Lines("Family:F", "Edition:E", "Version:10.0", "Details:D", "Architecture:64", "Revision:3", "Language:de-DE", "ServicePack:1", "NetVersions:v2.0, v4")), text);
             Assert.Equal(exception, new ExceptionInfo(thrown));
+        }
+
+        [Fact]
+        public void Sender_without_email_address_turns_into_text()
+        {
+            Assert.Equal(Lines("", "guid"), new Sender(null, "guid").ToString());
         }
 
         // Mono has no WMI: both fall back to an unknown version; the bitness comes from the native stand-in.

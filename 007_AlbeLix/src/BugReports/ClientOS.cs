@@ -29,9 +29,9 @@ namespace AlbeLix.BugReports
 		{
 			StringBuilder result = new StringBuilder();
 			result.AppendLine("Family:" + Family);
-			result.AppendLine("Message:" + Edition);
+			result.AppendLine("Edition:" + Edition);
 			result.AppendLine("Version:" + Version);
-			result.AppendLine("StackTrace:" + Details);
+			result.AppendLine("Details:" + Details);
 			result.AppendLine("Architecture:" + Architecture);
 			result.AppendLine("Revision:" + Revision);
 			result.AppendLine("Language:" + Language);

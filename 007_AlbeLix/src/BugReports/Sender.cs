@@ -15,7 +15,7 @@ namespace AlbeLix.BugReports
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(EmailAddress.ToString());
+            sb.AppendLine(EmailAddress);
             sb.AppendLine(InstallationId.ToString());
             return sb.ToString();
         }
