@@ -104,7 +104,7 @@ namespace AbSettings
 
         private static void DeleteDownloadedLangFiles()
         {
-            string langLocation = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Abelssoft\" + G.S.AppName + @"\lang";
+            string langLocation = G.GetLocalAppDataLangPath();
 
             var dinfo = new DirectoryInfo(langLocation);
             if (dinfo.Exists)

@@ -121,6 +121,19 @@ namespace Tests.AbSettings
         }
 
         [Fact]
+        public void Portable_NewVersionDropsTheDownloadedLangFiles()
+        {
+            File.WriteAllText(PortableFlag, "");
+            Assert.NotNull(G.Sk);
+            var langFile = G.GetLocalAppDataLangPath() + "old.lang";
+            Directory.CreateDirectory(G.GetLocalAppDataLangPath());
+            File.WriteAllText(langFile, "");
+            G.Sk = null; G.S.AppVersion = "1.6";
+            Assert.NotNull(G.Sk);
+            Assert.False(File.Exists(langFile));
+        }
+
+        [Fact]
         public void Paths_InTheUsersFolders_NeedAnAppName()
         {
             var vendor = Path.GetFileName(Path.GetDirectoryName(N(G.GetLocalAppDataPath())));
