@@ -156,7 +156,7 @@ namespace AbSettings
             if (!String.IsNullOrEmpty(namespace_))
             {
                 if (namespace_.Contains(".")) throw new ApplicationException("Namespace of the target class should not contain a '.'");
-                abcoreNamespace = AbCoreNamespacePrefix + languageClassType.Namespace;
+                abcoreNamespace = AbCoreNamespacePrefix + languageClassType.Namespace + ".";
             }
 
             foreach (KeyValuePair<string, string> entry in viewModelPropertyNameVsLanguageKeys)

@@ -80,6 +80,15 @@ namespace Tests.AbSettings
             Assert.Throws<ApplicationException>(() => LanguageFactory.LocalizeVMFields(vm, typeof(TestLang), new Dictionary<string, string>()));
         }
 
+        [Fact]
+        public void LocalizeVMFields_FindsTheTextUnderAbCoreAndTheNamespace()
+        {
+            SetLanguage(Lang("en", "AbCore.AbLangTest.Caption", "Core heading"));
+            var vm = new TitleViewModel();
+            LanguageFactory.LocalizeVMFields(vm, typeof(AbLangTest.VmLang), new Dictionary<string, string> { { "Title", "Caption" } });
+            Assert.Equal("Core heading", vm.Title);
+        }
+
         [Theory]
         [InlineData("English [en-US]", "Hello", "new")]
         [InlineData("Deutsch [de-DE]", "Hallo", "neu")]
