@@ -966,6 +966,7 @@ namespace AbApi {
         private void AbApiCall_DownloadOfFileCompleted(object sender, EventArgs e) {
             DownloadCounter--;
             if (DownloadCounter <= 0) {
+                InvokeApiCallFinished(EventArgs.Empty);
                 if (CloseAfterDownloadsCompleted && UiNotifications) {
                     Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() => {
                         Thread.Sleep(500);
