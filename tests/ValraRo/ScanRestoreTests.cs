@@ -5,6 +5,7 @@
  * text and XML helpers these rest on. ProcessViewModel is set as the screens set it.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -197,7 +198,7 @@ namespace Tests.ValraRo
         {
             Put("drives/C/a.txt", "a");
             Put("drives/C/b.txt", "b");
-            var names = new System.Collections.Generic.List<string>();
+            var names = new List<string>();
 
             var scan = Scan(false, null, false, (s, name) =>
             {
