@@ -28,6 +28,9 @@ namespace Tests.ValraRo
     {
         // An info entry: 24 bytes before the original path in UTF-16, 68 bytes in all.
         private static readonly byte[] Info = new byte[24].Concat(Encoding.Unicode.GetBytes(@"C:\Users\x\report.txt" + "\0")).ToArray();
+        // The newer format: version 2, and the name's length in characters before the name.
+        private static readonly byte[] Info2 = BitConverter.GetBytes(2L).Concat(new byte[16]).Concat(BitConverter.GetBytes(19))
+            .Concat(Encoding.Unicode.GetBytes(@"C:\Users\x\new.txt" + "\0")).ToArray();
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "valraro-scan-" + Guid.NewGuid().ToString("N"));
 
@@ -52,6 +55,7 @@ namespace Tests.ValraRo
             ProcessViewModel.Instance.ResetViewModel();
             // Where FoundFileService recovers an info entry to read its name.
             IOFile.Delete(new DirectoryInfo(Path.GetTempPath()).FullName + "\\$IAB12.txt");
+            IOFile.Delete(new DirectoryInfo(Path.GetTempPath()).FullName + "\\$ICD34.txt");
             if (Directory.Exists(_dir))
             {
                 Directory.Delete(_dir, true);
@@ -241,13 +245,15 @@ namespace Tests.ValraRo
             Put("drives/C/$Recycle.Bin/S-1/$RAB12.txt", "hello report");
             Put("drives/C/$Recycle.Bin/S-1/$IZZ99.txt", Info);
             Put("drives/C/$Recycle.Bin/S-1/$RQQ1.", "dot");
+            Put("drives/C/$Recycle.Bin/S-1/$ICD34.txt", Info2);
+            Put("drives/C/$Recycle.Bin/S-1/$RCD34.txt", "new");
             Put("drives/C/notes.txt", "plain");
 
             var scan = Scan(false, null, false);
 
-            Assert.Equal(new[] { @"C:\$Recycle.Bin\S-1\$RQQ1.", @"C:\Users\x\report.txt", @"C:\notes.txt" },
+            Assert.Equal(new[] { @"C:\$Recycle.Bin\S-1\$RQQ1.", @"C:\Users\x\new.txt", @"C:\Users\x\report.txt", @"C:\notes.txt" },
                 scan.ScanCollection.Select(f => f.Path).OrderBy(p => p, StringComparer.Ordinal));
-            var row = scan.ScanCollection.Single(f => f.InRecycleBin);
+            var row = scan.ScanCollection.Single(f => f.InRecycleBin && f.Path.EndsWith("report.txt"));
             Assert.Equal(@"C:\Users\x\report.txt", row.Path);
             Assert.Equal(68u, row.Size);
             Assert.Equal("12 byte", row.FileSize);

@@ -21,8 +21,8 @@ namespace ValraRo.Services
             var driveList = UndeleteWrapper.GetDrivesList();
             Drive drive;
 
-            // Drives are appended to this instance's single collection, so a second call lists
-            // every drive again.
+            // This instance's single collection is filled anew on every call.
+            DriveListCollection.Clear();
             foreach (var driveString in driveList)
             {
                 drive = new Drive();

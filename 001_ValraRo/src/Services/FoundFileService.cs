@@ -276,8 +276,9 @@ namespace ValraRo.Services
             f.Close();
             var i = 0;
             var buf = new StringBuilder("");
-            //actual name starts from 24th byte and ends with \0 (2 bytes hence 544)
-            for (var pos = 24; pos < 544; pos += 2)
+            //actual name starts from 24th byte and ends with \0 (2 bytes hence 544); a version 2
+            //file keeps the name's length there and the name from the 28th byte
+            for (var pos = BitConverter.ToInt64(arr, 0) == 2 ? 28 : 24; pos < 544; pos += 2)
             {
                 char c;
                 // Each character is read from two bytes in the machine's byte order.
@@ -286,9 +287,8 @@ namespace ValraRo.Services
                 {
                     break;
                 }
-                // Control and symbol characters are dropped rather than ending the name; for
-                // example "a+b.txt" becomes "ab.txt", while ':' and '\' are punctuation and stay.
-                if (Char.IsControl(c) || Char.IsSymbol(c))
+                // Control characters are dropped rather than ending the name.
+                if (Char.IsControl(c))
                 {
                     continue;
                 }

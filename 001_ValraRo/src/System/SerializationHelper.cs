@@ -1,7 +1,7 @@
 /*
  * Converts any object to an XML string and back through XmlSerializer and an in-memory stream.
- * Both directions use the system default ANSI code page, so the bytes that Serialize writes decode
- * the same way in Deserialize.
+ * Both directions use UTF-8, the encoding XmlSerializer writes and names in the XML declaration;
+ * Serialize drops the byte order mark from the returned text.
  */
 using System;
 using System.Text;
@@ -23,13 +23,13 @@ namespace System
             ms.Read(bytes, 0, bytes.Length);
             ms.Close();
 
-            return Encoding.Default.GetString(bytes);
+            return Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
         }
 
         public static object Deserialize(Type type, string xml)
         {
             MemoryStream ms = new MemoryStream();
-            byte[] bytes = Encoding.Default.GetBytes(xml);
+            byte[] bytes = Encoding.UTF8.GetBytes(xml);
             ms.Write(bytes, 0, bytes.Length);
             ms.Position = 0;
 

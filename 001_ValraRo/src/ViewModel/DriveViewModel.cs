@@ -310,8 +310,7 @@ namespace ValraRo.ViewModel
                             ProcessViewModel.Instance.FilterCollection.Remove(Filter.getFilterString(Filter.imagesFilter));
                     }
 
-                    if (IsAllFilter)
-                        ProcessViewModel.Instance.IsAllFilter = true;
+                    ProcessViewModel.Instance.IsAllFilter = IsAllFilter;
 
                     if (IsCustomFilter)
                     {
