@@ -235,8 +235,9 @@ namespace AbApi {
         }
 
         protected string CallForXml() {
-            if (!retry) {
+            if (!retry && !defaultCallParametersAdded) {
                 AddDefaultCallParameters();
+                defaultCallParametersAdded = true;
             }
             string finalUrl = ApiUrl;
 
@@ -247,7 +248,7 @@ namespace AbApi {
                             client.Proxy = null;
                         }
                         byte[] result = client.UploadValues(finalUrl, "POST", data);
-                        response = Encoding.ASCII.GetString(result);
+                        response = Encoding.UTF8.GetString(result);
                         if (response.Contains("Parse error: ") || response.Contains("Fatal error") || response.Contains("Warning: include(")) {
                             Problems = response;
                             AbSettings.G.log("PHP PROBLEM while calling API: " + response);
@@ -322,7 +323,7 @@ namespace AbApi {
                 foreach (string item in ReportInfoViaMail) {
                     builder.AppendLine(item);
                 }
-                data.Add("logs", builder.ToString());
+                data.Set("logs", builder.ToString());
             }
 
             if (InternetTools.IsInternetAliasGoogleReachable) {
@@ -565,7 +566,10 @@ namespace AbApi {
                 if (filename != null) {
                     string temppath = Path.Combine(Path.GetTempPath(), filename);
                     var client = new WebClientGzip();
-                    client.DownloadFileCompleted += delegate {
+                    client.DownloadFileCompleted += (param0, param1) => {
+                        if (param1.Error != null || param1.Cancelled) {
+                            return;
+                        }
                         if (UiNotifications) {
                             Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() => {
                                 var popup = new PromotionNotificationPopup();
@@ -1013,6 +1017,8 @@ namespace AbApi {
         public bool UiNotifications = true;
 
         private bool retry = false;
+
+        private bool defaultCallParametersAdded = false;
 
     }
 }

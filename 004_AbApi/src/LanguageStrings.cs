@@ -1,9 +1,9 @@
 /*
  * Holds localized update and network texts as bindable string properties, filled by
  * LanguageFactory.FillInstance with this type and Prefix. Each property carries an English
- * DefaultValue and, mostly, a German attribute. One shared instance is created lazily and rebuilt
- * when G raises CurrentLanguageChanged. Each rebuild raises PropertyChanged for every public
- * instance property.
+ * DefaultValue and, mostly, a German attribute. One shared instance is created lazily and refilled
+ * when G raises CurrentLanguageChanged, so views bound to it show the new texts. Each refill raises
+ * PropertyChanged for every public instance property.
  */
 using System;
 using System.ComponentModel;
@@ -42,7 +42,7 @@ namespace AbApi
 
 		public static void ResetInstance()
 		{
-			_instance = new LanguageStrings(); // property does not work for eventual subclasses
+			_instance = _instance ?? new LanguageStrings(); // property does not work for eventual subclasses
 			LanguageFactory.FillInstance(typeof(LanguageStrings), _instance, Prefix);
 			_instance.NotifyAllPropertyChanged();
 		}

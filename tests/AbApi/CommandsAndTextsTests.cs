@@ -57,7 +57,7 @@ namespace Tests.AbApi
     public class LanguageStringsTests : GTestBase
     {
         [Fact]
-        public void FilledFromFileElseDefaultOrGerman_RebuiltWhenTheLanguageChanges()
+        public void FilledFromFileElseDefaultOrGerman_RefilledWhenTheLanguageChanges()
         {
             typeof(LanguageStrings).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             SetLanguage(Lang("en", "NeueVersion", "Newer", LanguageStrings.Prefix + "InstallUpdate", "Set up"));
@@ -67,7 +67,7 @@ namespace Tests.AbApi
             G.Language = Lang("de");
 
             var german = LanguageStrings.Instance;
-            Assert.NotSame(english, german);
+            Assert.Same(english, german); // what views are bound to
             Assert.Equal(new[] { "Neue Version", "Update installieren", "Ignore this type of notification" },
                 new[] { german.NeueVersion, german.InstallUpdate, german.IgnoreThisTypeOfNotification });
         }
