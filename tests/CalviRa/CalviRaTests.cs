@@ -147,7 +147,7 @@ namespace Tests.CalviRa
         [InlineData(DE, "de", "DE", "deDE", "de-DE")]
         [InlineData("English [en]", "en", "", "en", "en")]
         [InlineData("Serbian (Latin) - Serbia [sr-SP-Latn]", "sr", "SP", "srSP", "sr-SP")]
-        [InlineData("Deutsch", "", null, "", null)]
+        [InlineData("Deutsch", "", null, "", "")]
         public void CultureIsTakenFromTheLanguageName(string name, string culture, string sub, string id, string cultureString)
         {
             var li = new LanguageInfo { LanguageName = name };
@@ -155,13 +155,14 @@ namespace Tests.CalviRa
             Assert.Equal(culture, li.LanguageCultureName);
             Assert.Equal(sub, li.LanguageSubcultureName);
             Assert.Equal(id, li.LanguageId);
-            if (sub != null) Assert.Equal(cultureString, li.LanguageCultureString);
+            Assert.Equal(cultureString, li.LanguageCultureString);
         }
 
         [Theory]
         [InlineData("fr", "Ann", "Ann")]
         [InlineData("EN", "", "OBROTIA")]
         [InlineData("fr", null, null)]
+        [InlineData(null, null, null)] // no culture set
         public void Translator(string culture, string first, string expected)
         {
             var li = new LanguageInfo { LanguageCultureName = culture, Translators = first == null ? new string[0] : new[] { first } };

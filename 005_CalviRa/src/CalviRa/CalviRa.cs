@@ -303,10 +303,11 @@ namespace CalviRa
             {
                 log.Info("Analyzing File: " + info.Name);
                 XmlSerializer x = new XmlSerializer(typeof(LanguageInfo));
-                StreamReader sr = info.OpenText();
-
-                LanguageInfo linfo = x.Deserialize(sr) as LanguageInfo;
-                sr.Close();
+                LanguageInfo linfo;
+                using (StreamReader sr = info.OpenText())
+                {
+                    linfo = x.Deserialize(sr) as LanguageInfo;
+                }
                 // File name and folder come from where the file was read, so WriteToFile(li)
                 // writes it back to the same place.
                 linfo.FileName = info.Name;
@@ -685,9 +686,10 @@ namespace CalviRa
             // An existing file is overwritten. IO and serialization exceptions are not caught here
             // and reach the caller, so true is the only value returned.
             XmlSerializer x = new XmlSerializer(typeof(LanguageInfo));
-            TextWriter writer = new StreamWriter(filename);
-            x.Serialize(writer, li);
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(filename))
+            {
+                x.Serialize(writer, li);
+            }
             return true;
         }
     }

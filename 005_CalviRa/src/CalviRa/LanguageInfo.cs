@@ -45,10 +45,11 @@ namespace CalviRa
             string sub = urlString.Substring(pos + 1);
             this.FileName = sub;
 
-            XmlReader reader = XmlReader.Create(urlToLoadFrom.ToString());
-
             XmlDocument doc = new XmlDocument();
-            doc.Load(reader);
+            using (XmlReader reader = XmlReader.Create(urlToLoadFrom.ToString()))
+            {
+                doc.Load(reader);
+            }
             XmlNodeList list = doc.GetElementsByTagName("element");
             foreach (Object n in list)
             {
@@ -192,7 +193,7 @@ namespace CalviRa
             get
             {
                 StringBuilder culture = new StringBuilder(LanguageCultureName);
-                if (LanguageSubcultureName.Length == 2)
+                if (LanguageSubcultureName != null && LanguageSubcultureName.Length == 2)
                 {
                     culture.Append("-");
                     culture.Append(LanguageSubcultureName);
@@ -225,8 +226,8 @@ namespace CalviRa
                 }
                 else
                 {
-                    if (this.LanguageCultureName.Equals("de", StringComparison.InvariantCultureIgnoreCase) ||
-                        this.LanguageCultureName.Equals("en", StringComparison.InvariantCultureIgnoreCase))
+                    if (string.Equals(this.LanguageCultureName, "de", StringComparison.InvariantCultureIgnoreCase) ||
+                        string.Equals(this.LanguageCultureName, "en", StringComparison.InvariantCultureIgnoreCase))
                     {
                         return "OBROTIA";
                     }
