@@ -566,7 +566,7 @@ namespace AbSettings
 
                     Log.Logger.Info("Logger initialized");
                     var stop = DateTime.Now;
-                    Log.Logger.Info("Initialization of log4net took " + (stop.Millisecond - start.Millisecond) + " milliseconds");
+                    Log.Logger.Info("Initialization of log4net took " + (int)(stop - start).TotalMilliseconds + " milliseconds");
                 }
             }
 

@@ -173,10 +173,21 @@ namespace AbSettings
             string abcoreNamespace = null)
         {
             localizeProperty(viewModel, viewModelPropertyName, languageKey, languageClassType, abcoreNamespace);
-            G.CurrentLanguageChanged += delegate
+            // G's static event holds the view model only weakly, and its handler leaves the event
+            // once the view model is gone.
+            WeakReference weakViewModel = new WeakReference(viewModel);
+            EventHandler handler = null;
+            handler = delegate
                 {
-                    localizeProperty(viewModel, viewModelPropertyName, languageKey, languageClassType, abcoreNamespace);
+                    INotifyPropertyChanged target = weakViewModel.Target as INotifyPropertyChanged;
+                    if (target == null)
+                    {
+                        G.CurrentLanguageChanged -= handler;
+                        return;
+                    }
+                    localizeProperty(target, viewModelPropertyName, languageKey, languageClassType, abcoreNamespace);
                 };
+            G.CurrentLanguageChanged += handler;
         }
 
         public static PropertyChangingEventHandler fieldChanges { get; set; }
@@ -303,7 +314,7 @@ namespace AbSettings
                     {
                         string value = lng.GetEntry(kv.Key);
                         if (string.IsNullOrEmpty(value))
-                            lng.Entries.Add(kv.Key, kv.Value);
+                            lng.Entries[kv.Key] = kv.Value;
                     }
                     else
                     {
@@ -319,10 +330,12 @@ namespace AbSettings
         public static CalviRa.LanguageInfo ExtractLanguageFileInfo(System.IO.FileInfo info)
         {
             XmlSerializer xs = new XmlSerializer(typeof(CalviRa.LanguageInfo));
-            System.IO.StreamReader reader = info.OpenText();
-            XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-            CalviRa.LanguageInfo loadedlng = xs.Deserialize(xmlReader) as CalviRa.LanguageInfo;
-            reader.Close();
+            CalviRa.LanguageInfo loadedlng;
+            using (System.IO.StreamReader reader = info.OpenText())
+            {
+                XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+                loadedlng = xs.Deserialize(xmlReader) as CalviRa.LanguageInfo;
+            }
             loadedlng.FileName = info.Name;
             loadedlng.FilePath = info.DirectoryName;
             Dictionary<string, string> entries = loadedlng.Entries;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using AbSettings;
 using CalviRa;
 using Xunit;
@@ -78,6 +79,20 @@ namespace Tests.AbSettings
             G.Language = Lang("de");
             Assert.Equal("Titel", vm.Title);
             Assert.Throws<ApplicationException>(() => LanguageFactory.LocalizeVMFields(vm, typeof(TestLang), new Dictionary<string, string>()));
+
+            // A view model that nothing holds any more is not kept alive by G's static event.
+            var left = new WeakReference(null);
+            var screen = new Thread(() =>
+            {
+                var gone = new TitleViewModel();
+                LanguageFactory.LocalizeVMFields(gone, typeof(AbLangTest.VmLang), new Dictionary<string, string> { { "Title", "Caption" } });
+                left.Target = gone;
+            });
+            screen.Start();
+            screen.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(left.IsAlive);
         }
 
         [Fact]
