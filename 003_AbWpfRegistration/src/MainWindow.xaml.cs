@@ -402,6 +402,8 @@ namespace AbWpfRegistration
             if (gridUnlockCode!=null)
                 gridUnlockCode.Visibility = Visibility.Hidden;
 
+            if (closeMeTimer != null)
+                closeMeTimer.Dispose();
             closeMeTimer = new System.Threading.Timer(closeMeTimerTick, null, 4000, 4000);
         }
         private void closeMeTimerTick(object state)
@@ -462,6 +464,10 @@ namespace AbWpfRegistration
                 {
                     Keyboard.Focus(m_email);
                 }
+            }
+            else //User is typing
+            {
+                textBlockFeedback.Text = invalidFeedback;
             }
             return isEmailOkay;
         }
