@@ -133,7 +133,7 @@ namespace ZenviRio
 			}
 			if (typeof (T) == typeof (Int64))
 			{
-				return SetEntry(key, (Int64) (object) value);
+				return SetEntry(key, ((Int64) (object) value).ToString());
 			}
 			if (typeof (T) == typeof (float))
 			{
@@ -207,6 +207,8 @@ namespace ZenviRio
 			}
 			if (typeof (T) == typeof (Int64))
 			{
+				Int64 result;
+				if (Int64.TryParse(GetValue(key, (string) null), out result)) return (T) (object) result;
 				return (T) (object) (Int64) GetValue(key, (double) (Int64) (object) defaultValue);
 			}
 			if (typeof (T) == typeof (float))
@@ -331,7 +333,7 @@ namespace ZenviRio
 			var entries = GetAllEntries();
 			foreach (var se in entries)
 			{
-				retVal = retVal && RemoveEntry(se);
+				retVal &= RemoveEntry(se);
 			}
 
 			return retVal;

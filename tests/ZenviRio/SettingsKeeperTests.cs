@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using Xunit;
 using ZenviRio;
 using ZenviRio.Managers;
+using ZenviRio.Managers.Impl;
 
 namespace Tests.ZenviRio
 {
@@ -87,6 +88,8 @@ namespace Tests.ZenviRio
             var sk = Xml();
             Assert.True(sk.Set("e", DayOfWeek.Friday));
             Assert.True(sk.Set("l", 5000000000L));
+            Assert.True(sk.Set("t", 637504443671234567L));
+            sk.SetEntry("old", 1E+17); // as a long was kept before
             Assert.True(sk.Set("b", true));
             Assert.True(sk.Set("s", "str"));
             Assert.True(sk.Set("f", 0.75f));
@@ -96,6 +99,8 @@ namespace Tests.ZenviRio
             sk = Xml();
             Assert.Equal(DayOfWeek.Friday, sk.Get("e", DayOfWeek.Monday));
             Assert.Equal(5000000000L, sk.Get("l", 0L));
+            Assert.Equal(637504443671234567L, sk.Get("t", 0L));
+            Assert.Equal(100000000000000000L, sk.Get("old", 0L));
             Assert.True(sk.Get("b", false));
             Assert.Equal("str", sk.Get("s", ""));
             Assert.Equal(0.75f, sk.Get("f", 0f));
@@ -152,6 +157,14 @@ namespace Tests.ZenviRio
             Assert.True(SettingsKeeper.RemoveSettingsFile(ManagerType.MANAGER_TYPE_XML, app));
             Assert.False(File.Exists(file));
             Assert.Null(Xml().GetEntry("k"));
+            foreach (IManager m in new IManager[] { new XmlManager(), new IniManager() })
+            {
+                m.Init(app, null, true);
+                m.SetEntry(new SettingEntry("old", "1"));
+                Assert.True(m.CreateNewSettingsFile(app, true));
+                m.SetEntry(new SettingEntry("new", "2"));
+                Assert.Equal(new[] { "new" }, Xml().GetAllEntries().Select(e => e.Key));
+            }
         }
 
         [Fact]
@@ -174,6 +187,11 @@ namespace Tests.ZenviRio
                 Assert.Null(new SettingsKeeper(ManagerType.MANAGER_TYPE_REGISTRY, app).GetEntry("p.one"));
                 Assert.True(SettingsKeeper.RemoveSettingsFile(ManagerType.MANAGER_TYPE_REGISTRY, app));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(key));
+                var rm = new RegistryManager();
+                rm.Init(app, null, true);
+                Assert.True(rm.RemoveSettingsFile(app));
+                Assert.True(rm.CreateNewSettingsFile(app, true));
+                Assert.NotNull(Registry.CurrentUser.OpenSubKey(key));
             }
             finally
             {

@@ -69,7 +69,10 @@ namespace ZenviRio.Managers.Impl
         public bool CreateNewSettingsFile(string appName, bool overwriteExistingFile)
         {
             if (overwriteExistingFile)
+            {
+                _entries = new List<SettingEntry>();
                 return RemoveSettingsFile(appName);
+            }
             return true;
         }
 

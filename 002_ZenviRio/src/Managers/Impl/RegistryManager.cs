@@ -37,9 +37,14 @@ namespace ZenviRio.Managers.Impl
             ApplicationName = appName;            
             keyname = "Software\\Obrotia\\" + ApplicationName;
             
-            if (Registry.CurrentUser.OpenSubKey(keyname) == null)
+            var key = Registry.CurrentUser.OpenSubKey(keyname);
+            if (key == null)
             {
-                Registry.CurrentUser.CreateSubKey(keyname);
+                key = Registry.CurrentUser.CreateSubKey(keyname);
+            }
+            if (key != null)
+            {
+                key.Close();
             }
             
             return true;
@@ -60,7 +65,7 @@ namespace ZenviRio.Managers.Impl
 
         public bool RemoveSettingsFile(string appName)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(keyname);
+            Registry.CurrentUser.DeleteSubKeyTree(keyname, false);
             return true;
         }
 
@@ -69,9 +74,14 @@ namespace ZenviRio.Managers.Impl
             if (overwriteExistingFile)
                 RemoveSettingsFile(appName);
 
-            if (Registry.CurrentUser.OpenSubKey(keyname) == null)
+            var key = Registry.CurrentUser.OpenSubKey(keyname);
+            if (key == null)
             {
-                Registry.CurrentUser.CreateSubKey(keyname);
+                key = Registry.CurrentUser.CreateSubKey(keyname);
+            }
+            if (key != null)
+            {
+                key.Close();
             }
             return true;
         }
@@ -239,6 +249,7 @@ namespace ZenviRio.Managers.Impl
                         }
                     }
                 }
+                regkey.Close();
             }
 
             retVal.AddRange(settingsTmp.Values);

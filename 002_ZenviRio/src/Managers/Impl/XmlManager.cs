@@ -77,6 +77,7 @@ namespace ZenviRio.Managers.Impl
         {
             if (overwriteExistingFile)
             {
+                entries = new List<SettingEntry>();
                 return RemoveSettingsFile(appName);
             }
             return true;
@@ -212,11 +213,11 @@ namespace ZenviRio.Managers.Impl
                     {
                         entries = (List<SettingEntry>)SerializationHelper.Deserialize(entries.GetType(), file);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        logger.Error("Error when reading setting values for " + applicationName + " for another time: " + e,e);
+                        logger.Error("Error when reading setting values for " + applicationName + " for another time: " + ex,ex);
+                        return false;
                     }
-                    return false;
                 }
             }
             return true;
