@@ -36,6 +36,7 @@ namespace Tests.AlbeLix
                 Lines("Application:App", "VersionNumber:1.5", "Language:de", "LicenseType:Lite", "Affiliate:af", "BuildId:b1", "BuildNumber:7"),
                 Lines("Family:F", "Edition:E", "Version:10.0", "Details:D", "Architecture:64", "Revision:3", "Language:de-DE", "ServicePack:1", "NetVersions:v2.0, v4")), text);
             Assert.Equal(exception, new ExceptionInfo(thrown));
+            Assert.Single(new HashSet<ExceptionInfo> { exception, new ExceptionInfo(thrown) });
         }
 
         [Fact]

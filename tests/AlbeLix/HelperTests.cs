@@ -44,8 +44,8 @@ namespace Tests.AlbeLix
         [Fact]
         public void CommandLineArgsToDictionary_joins_quoted_values_and_lowercases_listed_keys()
         {
-            var args = new[] { "-uninstall", "Title=\"Hello", "big", "world\"", "LANG=de", "Mode=\"x\"", "", "Mode=\"y\"" };
-            var expected = new Dictionary<string, string> { { "-uninstall", null }, { "title", "Hello big world" }, { "lang", "de" }, { "Mode", "y" } };
+            var args = new[] { "-uninstall", "Title=\"Hello", "big", "world\"", "LANG=de", "Mode=\"x\"", "", "Mode=\"y\"", "Code=YQ==" };
+            var expected = new Dictionary<string, string> { { "-uninstall", null }, { "title", "Hello big world" }, { "lang", "de" }, { "Mode", "y" }, { "Code", "YQ==" } };
             Assert.Equal(expected, DictionaryHelper.CommandLineArgsToDictionary(args, new List<string> { "title", "lang" }));
         }
 

@@ -12,6 +12,7 @@ namespace Tests.AlbeLix
         [Theory]
         [InlineData("en-US", "en", "US")]
         [InlineData("German [de]", "de", "")]
+        [InlineData("Konkani [kok]", "kok", "")]
         [InlineData("English - United States [en-US]", "en", "US")]
         [InlineData("Chinese (Simplified) [zh-CHS]", "zh", "CH")]
         [InlineData("Azeri (Latin) - Azerbaijan [az-AZ-Latn]", "az", "La")]
@@ -28,6 +29,7 @@ namespace Tests.AlbeLix
         [InlineData("en", "GB", "English - United Kingdom [en-GB]")]
         [InlineData("en", "XX", "English [en]")]
         [InlineData("en", "", "English [en]")]
+        [InlineData("ko", "", "Korean [ko]")]
         [InlineData("EN", "US", null)]
         public void Culture_and_subculture_find_the_entry_or_fall_back_to_the_first_of_the_culture(string culture, string subculture, string language)
         {
@@ -43,6 +45,8 @@ namespace Tests.AlbeLix
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-AT");
                 var selection = new LanguageSelection();
                 Assert.Equal(new[] { "German - Austria [de-AT]", "de", "AT" }, new[] { selection.Language, selection.Culture, selection.Subculture });
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("kok-IN");
+                Assert.Equal("Konkani - India [kok-IN]", new LanguageSelection().Language);
             }
             finally
             {

@@ -46,7 +46,11 @@ namespace AlbeLix.BugReports
 			if (obj == null) return false;
 			ExceptionInfo ei = obj as ExceptionInfo;
 			if (ei == null) return false;
-			return (Type.Equals(ei.Type) && Message.Equals(ei.Message) && Source.Equals(ei.Source) && StackTrace.Equals(ei.StackTrace));
+			return (string.Equals(Type, ei.Type) && string.Equals(Message, ei.Message) && string.Equals(Source, ei.Source) && string.Equals(StackTrace, ei.StackTrace));
+		}
+		public override int GetHashCode()
+		{
+			return (Type + Message + Source + StackTrace).GetHashCode();
 		}
 	}
 }

@@ -38,7 +38,7 @@ namespace AlbeLix.Collections
 					{
 						if (string.IsNullOrEmpty(s))
 						{
-							string[] tmp = arg.Split(new char[] { '=' });
+							string[] tmp = arg.Split(new char[] { '=' }, 2);
 							string k = tmp[0];
 							string v = tmp[1];
 							if (v.StartsWith("\"") && !v.EndsWith("\""))

@@ -527,18 +527,19 @@ namespace AlbeLix.Internet
                 RegistryKey userChoiceKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\shell\Associations\UrlAssociations\http\UserChoice", false);
                 if (userChoiceKey != null)
                 {
-                    result = userChoiceKey.GetValue("Progid").ToString();
+                    using (userChoiceKey)
+                        result = userChoiceKey.GetValue("Progid").ToString();
                 }
                 else
                 {
-                    RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\IE.HTTP\shell\open\command", false);
-                    result = machineKey.GetValue("").ToString();
+                    using (RegistryKey machineKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\IE.HTTP\shell\open\command", false))
+                        result = machineKey.GetValue("").ToString();
                 }
             }
             else
             {
-                RegistryKey browserKey = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command", false);
-                result = browserKey.GetValue("").ToString();
+                using (RegistryKey browserKey = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command", false))
+                    result = browserKey.GetValue("").ToString();
             }
             return result;
         }

@@ -301,9 +301,9 @@ namespace AlbeLix.Language
         // Sets the language and subculture by reading the settings in the user desktop (only works in Windows)
         public void SetLanguageFromCurrentUserSetting()
         {
-            // A UI culture name has no brackets, so for "de-AT" ExtractCulture takes the first two
-            // letters, "de", and ExtractSubCulture takes "AT" after the hyphen. The lookup reads
-            // both fields, which is why it runs last.
+            // A UI culture name has no brackets, so for "de-AT" ExtractCulture takes the letters
+            // before the hyphen, "de", and ExtractSubCulture takes "AT" after the hyphen. The lookup
+            // reads both fields, which is why it runs last.
             this.culture = ExtractCulture(System.Threading.Thread.CurrentThread.CurrentUICulture.Name);
             this.subculture = ExtractSubCulture(System.Threading.Thread.CurrentThread.CurrentUICulture.Name);
             this.language = GetLanguageFor(culture, subculture);
@@ -316,14 +316,14 @@ namespace AlbeLix.Language
             try
             {
                 // Culture names such as "en-US" from CurrentUICulture take this bracket-free path.
-                if (!language.Contains("["))// de, en, fr
-                    return language.Substring(0, 2); // first 2 letters, which are the identifier
+                if (!language.Contains("["))// de, en, fr, kok
+                    return language.Substring(0, Math.Max(2, language.Split('-')[0].Length)); // letters before the hyphen, which are the identifier
                 else
                 {   //"English - United States [en-US]"
                     // A bracketed entry with no hyphen anywhere, such as "German [de]", gives the
-                    // two characters after '['.
+                    // characters between '[' and ']'.
                     if (!language.Contains("-"))
-                        return language.Split('[')[1].Substring(0, 2);// de, en, fr
+                        return language.Split('[')[1].TrimEnd(']');// de, en, fr, kok
                     else
                     {
                         // With one hyphen inside the code, the bracket sits in the second-to-last

@@ -27,9 +27,8 @@ namespace AlbeLix.Serialization
             // o must not be null, since its runtime type picks the serializer. Failures throw
             // rather than return false, so the result is true whenever the method returns.
             XmlSerializer xmlSer = new XmlSerializer(o.GetType());   // by type of object
-            TextWriter writer = new StreamWriter(file);
-            xmlSer.Serialize(writer, o);
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(file))
+                xmlSer.Serialize(writer, o);
             return true;
         }
         /// <summary>
@@ -46,9 +45,8 @@ namespace AlbeLix.Serialization
                 return null;
             object o;
             XmlSerializer deXmlSer = new XmlSerializer(type);   // by type of object
-            TextReader reader = new StreamReader(file);
-            o = deXmlSer.Deserialize(reader);
-            reader.Close();
+            using (TextReader reader = new StreamReader(file))
+                o = deXmlSer.Deserialize(reader);
             return o;
         }
     }
