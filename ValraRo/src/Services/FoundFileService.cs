@@ -92,10 +92,10 @@ namespace ValraRo.Services
             }
             if (size >= mb && size < gb)
             {
-                return (size / 1048576) + " MB";
+                return (size / mb) + " MB";
             }
 
-            return "> " + (size / 1073741824) + " GB";
+            return "> " + (size / gb) + " GB";
         }
 
         public static string SetState(bool isRecoverable)
@@ -263,18 +263,17 @@ namespace ValraRo.Services
             G.log("Entering makeRowFromInfoRowData");
             // Throwing here ends the current decode, which then returns null through the caller's
             // catch.
-            var dirInfo = new FileInfo(fullrecoverypath);
-            if (!dirInfo.Exists)
+            var fileInfo = new FileInfo(fullrecoverypath);
+            if (!fileInfo.Exists)
             {
                 throw new ApplicationException("Recovered Info File Not Found!");
             }
-            var f = dirInfo.OpenRead();
+            var f = fileInfo.OpenRead();
             // A shorter file leaves the rest of the buffer as zeros, which stops the loop at the
             // first unfilled pair.
             var arr = new byte[544];
             f.Read(arr, 0, arr.Length);
             f.Close();
-            var i = 0;
             var buf = new StringBuilder("");
             //actual name starts from 24th byte and ends with \0 (2 bytes hence 544); a version 2
             //file keeps the name's length there and the name from the 28th byte
@@ -293,7 +292,6 @@ namespace ValraRo.Services
                     continue;
                 }
                 buf.Append(c);
-                i++;
             }
             var s = buf.ToString();
             // FileId and Size start at zero; CreateRecyclerRow then sets the size and links the

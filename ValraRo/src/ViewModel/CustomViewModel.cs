@@ -140,8 +140,7 @@ namespace ValraRo.ViewModel
             ProcessViewModel.Instance.FilterCollection.Remove(Model.Filter.getFilterString(ProcessViewModel.Instance.CustomFilterStrings));
             foreach (string item in ProcessViewModel.Instance.FilterCollection)
             {
-                string[] array = new string[item.Length];
-                array = item.Split(new string[]{"|"}, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] array = item.Split(new string[]{"|"}, System.StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in array)
                 {
                     if (CustomCollection.Contains(str))

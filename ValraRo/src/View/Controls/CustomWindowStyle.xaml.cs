@@ -34,8 +34,8 @@ namespace ValraRo.View.Controls {
         }
 
         private void m_settingsLink_MouseDown(object sender, System.Windows.RoutedEventArgs e) {
-            SettingsView welcomeWindow = new SettingsView();
-            welcomeWindow.Show();
+            SettingsView settingsWindow = new SettingsView();
+            settingsWindow.Show();
         }
         public ShadowedWindow MainWindow {
             get {
