@@ -116,9 +116,7 @@ namespace ZenviRio
                 SettingEntry settingsEntry = (SettingEntry)obj;
                 if (key == null && settingsEntry.key==null)
                 {
-                    int? id = this.id;
-                    int? num = settingsEntry.id;
-                    return id.GetValueOrDefault() == num.GetValueOrDefault() && id.HasValue == num.HasValue;
+                    return id == settingsEntry.id;
                 }
                 return key.Equals(settingsEntry.key);
             }

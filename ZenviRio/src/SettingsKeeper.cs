@@ -618,7 +618,7 @@ namespace ZenviRio
 			var se = GetEntry(key);
 			if (se != null)
 			{
-				return se.Value == "1" ? true : false;
+				return se.Value == "1";
 			}
 
 			return defaultValue;

@@ -47,20 +47,20 @@ namespace ZenviRio.Managers.Impl
 
         public bool RemoveSettingsFile(string appName)
         {
-            var tmp = GetFileName();
+            var fileName = GetFileName();
 
             try
             {
-                if (File.Exists(tmp))
+                if (File.Exists(fileName))
                 {
-                    File.Delete(tmp);
+                    File.Delete(fileName);
                 }
 
-                return !File.Exists(tmp);
+                return !File.Exists(fileName);
             }
             catch (Exception ex)
             {
-                Logger.Warn("Unable to remove settings file '" + tmp + "': " + ex, ex);
+                Logger.Warn("Unable to remove settings file '" + fileName + "': " + ex, ex);
             }
 
             return false;
@@ -171,21 +171,21 @@ namespace ZenviRio.Managers.Impl
         {
             var retVal = false;
 
-            var tmp = new List<SettingEntry>();
+            var remaining = new List<SettingEntry>();
 
-            foreach (SettingEntry i in _entries)
+            foreach (SettingEntry entry in _entries)
             {
-                if (!i.Equals(se))
+                if (!entry.Equals(se))
                 {
-                    tmp.Add(i);
+                    remaining.Add(entry);
                 }
-                if (i.Equals(se))
+                if (entry.Equals(se))
                 {
                     retVal = true;
                 }
             }
 
-            _entries = tmp;
+            _entries = remaining;
 
             if (Save())
             {
@@ -237,8 +237,7 @@ namespace ZenviRio.Managers.Impl
             {
                 try
                 {
-                    var retVal = SerializationHelper.Serialize(_entries, GetFileName());
-                    return retVal;
+                    return SerializationHelper.Serialize(_entries, GetFileName());
                 }
                 catch (Exception ex)
                 {

@@ -32,7 +32,7 @@ namespace ZenviRio.Managers.Impl
 
         private string keyname;
 
-        public bool Init(string appName, SettingsKeeper instance, bool userLocalAppdata = true)
+        public bool Init(string appName, SettingsKeeper instance, bool useLocalAppdata = true)
         {
             ApplicationName = appName;            
             keyname = "Software\\Obrotia\\" + ApplicationName;

@@ -232,7 +232,7 @@ namespace ZenviRio.Managers.Impl
             catch (Exception ex)
             {
                 // queue to save it later
-                System.Threading.ThreadPool.QueueUserWorkItem(delegate (object param0)
+                System.Threading.ThreadPool.QueueUserWorkItem(delegate (object state)
                 {
                     System.Threading.Thread.Sleep(2000);
                     try
