@@ -390,7 +390,7 @@ namespace AbApi {
                         UniqueIgnoreKey = "NetworkIssueAbApiCall",
                         ButtonCommand = new DelegateCommand((param) => {
                             NotificationScheduler.Instance.CloseBalloon();
-                            ThreadPool.QueueUserWorkItem((e) => {
+                            ThreadPool.QueueUserWorkItem((state) => {
                                 Call(false);
                             });
                         })
@@ -402,7 +402,7 @@ namespace AbApi {
 
         protected virtual void HandleCommands() {
             DownloadOfFileCompleted += AbApiCall_DownloadOfFileCompleted;
-            ApiCallFinished += (param0, param1) => {
+            ApiCallFinished += (sender, e) => {
                 Thread.Sleep(300);
                 if (UiNotifications) {
                     Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() => {
@@ -514,7 +514,7 @@ namespace AbApi {
             List<Promotion> appropriatePromotions = new List<Promotion>();
             var currentDateTime = DateTime.Now;
             var tempKeeper = new SettingsKeeper(ZenviRio.Managers.ManagerType.Dictionary, "AbApi", true);
-            var hostCurrentDateKeyStr = "key_lastpromoshowndate_";
+            var hostCurrentDateKeyStr = Promotion.KEY_LASTPROMOTIONSHOWN;
             var hostCurrentLastPromoDateTimeStr = tempKeeper.GetValue(hostCurrentDateKeyStr, "");
             var hostIgnoredPromos = tempKeeper.GetEntriesThatStartWith("IgnoreNotification.");
 
@@ -566,8 +566,8 @@ namespace AbApi {
                 if (filename != null) {
                     string temppath = Path.Combine(Path.GetTempPath(), filename);
                     var client = new WebClientGzip();
-                    client.DownloadFileCompleted += (param0, param1) => {
-                        if (param1.Error != null || param1.Cancelled) {
+                    client.DownloadFileCompleted += (sender, e) => {
+                        if (e.Error != null || e.Cancelled) {
                             return;
                         }
                         if (UiNotifications) {
@@ -652,15 +652,15 @@ namespace AbApi {
         }
 
         private void HandleDownloadFrom(XElement xml) {
-            string downloadToUrl = xml.Value;
-            if (InternetTools.IsValidUrl(downloadToUrl)) {
+            string downloadUrl = xml.Value;
+            if (InternetTools.IsValidUrl(downloadUrl)) {
                 string locFile = AbSettings.G.GetLocalAppDataPath();
-                locFile += System.IO.Path.GetFileName(downloadToUrl);
+                locFile += System.IO.Path.GetFileName(downloadUrl);
                 DownloadCounter++;
                 try {
                     WebClientGzip wc = new WebClientGzip();
                     wc.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadOfFileCompleted);
-                    wc.DownloadFileAsync(new Uri(downloadToUrl), locFile);
+                    wc.DownloadFileAsync(new Uri(downloadUrl), locFile);
                     NewFilesWereLoadedToTheFollowingPaths.Add(locFile);
                 }
                 catch (Exception exc) {
@@ -671,11 +671,11 @@ namespace AbApi {
         }
 
         void HandleDownloadInfoFileFrom(XElement xml) {
-            string downloadToUrl = xml.Value;
-            if (InternetTools.IsValidUrl(downloadToUrl)) {
+            string downloadUrl = xml.Value;
+            if (InternetTools.IsValidUrl(downloadUrl)) {
                 string locFile = AbSettings.G.GetLocalAppDataPath();
-                string tempFileName = System.IO.Path.GetFileName(downloadToUrl);
-                locFile += tempFileName;
+                string fileName = System.IO.Path.GetFileName(downloadUrl);
+                locFile += fileName;
 
                 DownloadCounter++;
                 try {
@@ -683,7 +683,7 @@ namespace AbApi {
                     WebClientGzip wc = new WebClientGzip();
                     wc.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadOfFileCompleted);
                     wc.DownloadFileCompleted += DownloadOfInfoFileCompleted;
-                    wc.DownloadFile(new Uri(downloadToUrl), locFile);
+                    wc.DownloadFile(new Uri(downloadUrl), locFile);
                     DownloadCounter--;
                     AbSettings.G.U.Update();
                     if (infoversion != AbSettings.G.U.InfoVersion) {
@@ -733,8 +733,8 @@ namespace AbApi {
                             AbSettings.G.log(exc);
                         }
                     };
-                    wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
-                    this.DownloadProgressChanged += new EventHandler(AbApiCall_DownloadProgressChanged);
+                    wc.DownloadProgressChanged += wc_DownloadProgressChanged;
+                    this.DownloadProgressChanged += AbApiCall_DownloadProgressChanged;
 
                     Uri uri = new Uri(url);
 
@@ -927,8 +927,8 @@ namespace AbApi {
                                     updateText = xml.Attribute("asktext").Value;
                                 }
 
-                                var result2 = MessageBox.Show(updateText, updateTitle, MessageBoxButton.YesNo);
-                                if (result2 == MessageBoxResult.Yes) {
+                                var ignoreAnswer = MessageBox.Show(updateText, updateTitle, MessageBoxButton.YesNo);
+                                if (ignoreAnswer == MessageBoxResult.Yes) {
                                     AbSettings.G.Sk.SetEntry(KEY_IGNOREHARDUPDATE, true);
                                 }
                             }
@@ -942,9 +942,9 @@ namespace AbApi {
 
         private void HandleLangDownloadFrom(XElement xml) {
             try {
-                String downloadToUrl = xml.Value;
-                if (AlbeLix.Internet.InternetTools.IsValidUrl(downloadToUrl)) {
-                    LanguageInfo info = new LanguageInfo(new Uri(downloadToUrl));
+                String downloadUrl = xml.Value;
+                if (AlbeLix.Internet.InternetTools.IsValidUrl(downloadUrl)) {
+                    LanguageInfo info = new LanguageInfo(new Uri(downloadUrl));
 
                     if (!System.IO.Directory.Exists(AbSettings.G.GetLocalAppDataLangPath())) {
                         System.IO.Directory.CreateDirectory(AbSettings.G.GetLocalAppDataLangPath());

@@ -21,7 +21,7 @@ namespace AbApi
             {
                 // Each key is cast to string. The array is built before the using blocks dispose
                 // the reader and stream.
-                return (from entry1 in reader.Cast<DictionaryEntry>() select (string) entry1.Key).ToArray();
+                return (from resource in reader.Cast<DictionaryEntry>() select (string) resource.Key).ToArray();
             }
         }
     }

@@ -20,10 +20,10 @@ namespace AbApi
                 {
                     if (!string.IsNullOrWhiteSpace(x.Attribute("order").Value))
                     {
-                        int a2;
-                        if (int.TryParse(x.Attribute("order").Value, out a2))
+                        int order;
+                        if (int.TryParse(x.Attribute("order").Value, out order))
                         {
-                            a = a2;
+                            a = order;
                         }
                     }
                 }
@@ -35,10 +35,10 @@ namespace AbApi
                     if (!string.IsNullOrWhiteSpace(y.Attribute("order").Value))
                     {
 
-                        int b2;
-                        if (int.TryParse(y.Attribute("order").Value, out b2))
+                        int order;
+                        if (int.TryParse(y.Attribute("order").Value, out order))
                         {
-                            b = b2;
+                            b = order;
                         }
                     }
                 }

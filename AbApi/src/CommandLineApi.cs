@@ -33,14 +33,14 @@ namespace AbApi
 
                     var api = new AbApiCall();
                     api.SendAnalyticsWithoutTimeRestrictions = true;
-                    api.ApiCallFinished += (param0, param1) => waitingHandle.Set();
+                    api.ApiCallFinished += (sender, e) => waitingHandle.Set();
                     // With UI notifications off, the maintenance handler only logs text messages,
                     // unless the element carries a "hard" or "force" attribute.
                     api.UiNotifications = false;
                     api.data.Add("uninstalling", "true");
                     // The call runs on a pool thread, and this thread waits on the handle that
                     // ApiCallFinished sets.
-                    ThreadPool.QueueUserWorkItem(param0 => api.Call(true)); // do not block
+                    ThreadPool.QueueUserWorkItem(state => api.Call(true)); // do not block
                     // If ApiCallFinished is never raised, the wait times out after 15000 ms and
                     // shutdown goes ahead anyway.
                     waitingHandle.WaitOne(15000);

@@ -34,8 +34,7 @@ namespace AbApi.Handlers
                 }
                 else
                 {
-                    var now = DateTime.Now;
-                    AbApiCall.NextAnalyticsOnCallFineDateTime = now.AddHours(1); // 1 hour
+                    AbApiCall.NextAnalyticsOnCallFineDateTime = DateTime.Now.AddHours(1); // 1 hour
 
                     if (!string.IsNullOrWhiteSpace(msg))
                         G.log(msg);

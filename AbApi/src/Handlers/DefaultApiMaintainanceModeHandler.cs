@@ -35,7 +35,7 @@ namespace AbApi.Handlers
                 return;
             }
 
-            var balloonMesssage = xml.Value;                        
+            var balloonMessage = xml.Value;                        
 
             if (!apiCall.UiNotifications && xml.Attribute("hard") == null && xml.Attribute("force") == null)
             {
@@ -43,8 +43,8 @@ namespace AbApi.Handlers
                 return;
             }
             
-            if (string.IsNullOrWhiteSpace(balloonMesssage))
-                balloonMesssage = AbGui.LanguageStrings.Instance.MaintainanceMessage;
+            if (string.IsNullOrWhiteSpace(balloonMessage))
+                balloonMessage = AbGui.LanguageStrings.Instance.MaintainanceMessage;
 
             // The balloon is built asynchronously on the UI thread, so this method returns before
             // it is shown.
@@ -52,10 +52,10 @@ namespace AbApi.Handlers
             {
                 try
                 {
-                    var n1 = new AbGui.NotifyIcon.DefaultNotificationPopup();
+                    var popup = new AbGui.NotifyIcon.DefaultNotificationPopup();
                     var balloonModel = new BalloonModel();
 
-                    balloonModel.Text = balloonMesssage;
+                    balloonModel.Text = balloonMessage;
                     balloonModel.IsMainButtonVisible = false;
 
                     if (xml.Attribute("url") != null)
@@ -80,7 +80,7 @@ namespace AbApi.Handlers
                         {
                             balloonModel.IsMainButtonVisible = true;
                             balloonModel.ButtonText = xml.Attribute("buttontext").Value;
-                            balloonModel.ButtonCommand = new DelegateCommand(param0 =>
+                            balloonModel.ButtonCommand = new DelegateCommand(param =>
                                 {
                                     InternetTools.OpenURL(url);
                                     NotificationScheduler.Instance.CloseBalloon();
@@ -95,51 +95,51 @@ namespace AbApi.Handlers
                     }
                     // -2 marks that no show counter is in use. In that case nothing is written
                     // back after the balloon is shown.
-                    var neue = -2;
-                    String txt = null;
+                    var timesShown = -2;
+                    String timesKey = null;
                     if (xml.Attribute("timeskey") != null)
                     {
-                        txt = "TextMessageTimesKey." + xml.Attribute("timeskey").Value;
+                        timesKey = "TextMessageTimesKey." + xml.Attribute("timeskey").Value;
                         if (!string.IsNullOrEmpty(xml.Attribute("timeskey").Value) && xml.Attribute("showOnlyTimes") != null && !string.IsNullOrEmpty(xml.Attribute("showOnlyTimes").Value))
                         {
-                            // If showOnlyTimes is not an integer, oft stays -1 and the show limit
-                            // is ignored.
-                            var oft = -1;
+                            // If showOnlyTimes is not an integer, showLimit stays -1 and is
+                            // ignored.
+                            var showLimit = -1;
                             try
                             {
-                                oft = int.Parse(xml.Attribute("showOnlyTimes").Value);
+                                showLimit = int.Parse(xml.Attribute("showOnlyTimes").Value);
                             }
                             catch (Exception)
                             {
 
                             }
-                            neue = G.Store.Get<int>(txt, -2);
+                            timesShown = G.Store.Get<int>(timesKey, -2);
                             // Example: with showOnlyTimes="3" and a stored count of 3, the method
                             // returns without showing anything. With a stored count of 1, the
                             // balloon is shown and 2 is saved.
-                            if (oft >= 0 && neue >= oft)
+                            if (showLimit >= 0 && timesShown >= showLimit)
                             {
                                 return;
                             }
                             // The default -2 means the balloon was never shown. It, or any other
                             // negative count, becomes 0, so the first show stores 1.
-                            if (neue < 0)
+                            if (timesShown < 0)
                             {
-                                neue = 0;
+                                timesShown = 0;
                             }
-                            neue++;
+                            timesShown++;
                         }
                     }
 
-                    n1.DataContext = balloonModel;
+                    popup.DataContext = balloonModel;
 
-                    NotificationScheduler.Instance.Balloon(n1, 0, System.Windows.Controls.Primitives.PopupAnimation.Slide);
+                    NotificationScheduler.Instance.Balloon(popup, 0, System.Windows.Controls.Primitives.PopupAnimation.Slide);
 
                     // The counter is saved only after the Balloon call returned without an
                     // exception.
-                    if (txt != null && neue > 0)
+                    if (timesKey != null && timesShown > 0)
                     {
-                        G.Store.Set(txt, neue);
+                        G.Store.Set(timesKey, timesShown);
                     }
 
                 }
@@ -147,7 +147,7 @@ namespace AbApi.Handlers
                 {
                     // On failure the text is still shown in a message box, and the exception is
                     // then rethrown on the dispatcher.
-                    MessageBox.Show(balloonMesssage, G.S.AppName);
+                    MessageBox.Show(balloonMessage, G.S.AppName);
                     throw;
                 }
             }
