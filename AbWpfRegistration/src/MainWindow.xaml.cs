@@ -18,7 +18,7 @@ namespace AbWpfRegistration
     {
         const String AbApiUrl = "https://www.vendor.example/";
 
-        private bool m_emailTextLostForcusFirstTime = false;
+        private bool m_emailTextLostFocusFirstTime = false;
 
         public string ApiUrl = AbApiUrl + "/checkreg.php";
         public bool RegistrationValid { get; set; }
@@ -198,12 +198,12 @@ namespace AbWpfRegistration
             cancel = false;
             if (CheckIsEmailOkayAndSetFeedback(true))
             {
-                if (AgbCheckBox.IsChecked == null || !AgbCheckBox.IsChecked.Value)
+                if (AgbCheckBox.IsChecked != true)
                 {
                     textBlockFeedback.Text = m_lang.GetEntry("AbCore.AbLiteRegistrationGUI.Label.TermsWarning");
                     return;
                 }
-                if (m_registerButtonNew.IsEnabled == true)
+                if (m_registerButtonNew.IsEnabled)
                 {
                     CurrentUser = new AbUserInfo()
                     {
@@ -360,26 +360,26 @@ namespace AbWpfRegistration
                 Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() =>
                 {
                     if (pollingTimer != null)
-                        pollingTimer.Change(-1, -1);
+                        pollingTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     cancel = false;
                 }));
                 return false;
             }
-            bool method_successful = false;
+            bool methodSuccessful = false;
 
             if (CurrentUser != null)
-                method_successful = m_lrm.CallCheckRegPhp(CurrentUser.email, m_appName);
+                methodSuccessful = m_lrm.CallCheckRegPhp(CurrentUser.email, m_appName);
 
-            if (method_successful)
+            if (methodSuccessful)
             {
                 Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() =>
                 {
                     if (pollingTimer != null)
-                        pollingTimer.Change(-1, -1);
+                        pollingTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     ShowRegisteredSuccessfully(true, true);
                 }));
             }
-            return method_successful;
+            return methodSuccessful;
         }
 
         private void ShowRegisteredSuccessfully(bool setRegisteredInSettingsKeeper = true, bool addToNewsletter = true)
@@ -410,7 +410,7 @@ namespace AbWpfRegistration
         {
             Application.Current.Dispatcher.BeginInvoke((ThreadStart)delegate ()
             {
-                closeMeTimer.Change(-1, -1);
+                closeMeTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 Close();
             });
         }
@@ -434,7 +434,7 @@ namespace AbWpfRegistration
         private void m_email_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             textHasChanged = true;
-            if (m_emailTextLostForcusFirstTime)
+            if (m_emailTextLostFocusFirstTime)
             {
                 CheckIsEmailOkayAndSetFeedback(false);
             }
@@ -481,7 +481,7 @@ namespace AbWpfRegistration
 
         private void buttonCode_Click(object sender, RoutedEventArgs e)
         {
-            if (AgbCheckBox.IsChecked == null || !AgbCheckBox.IsChecked.Value)
+            if (AgbCheckBox.IsChecked != true)
             {
                 textBlockFeedback.Text = m_lang.GetEntry("AbCore.AbLiteRegistrationGUI.Label.TermsWarning");
                 return;
@@ -506,7 +506,7 @@ namespace AbWpfRegistration
         {
             cancel = true;
             if (pollingTimer != null)
-                pollingTimer.Change(-1, -1);
+                pollingTimer.Change(Timeout.Infinite, Timeout.Infinite);
             enableControls();
             buttonCancel.Visibility = Visibility.Hidden;
             this.Cursor = Cursors.Arrow;
@@ -519,7 +519,7 @@ namespace AbWpfRegistration
         /// </summary>
         private void m_email_LostFocus(object sender, RoutedEventArgs e)
         {
-            m_emailTextLostForcusFirstTime = true;
+            m_emailTextLostFocusFirstTime = true;
         }
 
         private void m_unlockingText_MouseUp(object sender, EventArgs e)
