@@ -200,23 +200,23 @@ namespace AbSettings
         }
 
 
-        static CalviRa.CalviRa _m_aft = null;
+        static CalviRa.CalviRa s_calviRa = null;
         public static CalviRa.CalviRa CalviRa
         {
             get
             {
-                if (_m_aft == null)
+                if (s_calviRa == null)
                 {
-                    var langFilePath = GetLocalAppDataPath();
+                    var localAppDataPath = GetLocalAppDataPath();
 
-                    _m_aft = new CalviRa.CalviRa(langFilePath);
+                    s_calviRa = new CalviRa.CalviRa(localAppDataPath);
                 }
 
 
-                return _m_aft;
+                return s_calviRa;
             }
 
-            set { _m_aft = value; }
+            set { s_calviRa = value; }
         }
 
 
@@ -388,11 +388,11 @@ namespace AbSettings
         public static LanguageInfo GetLanguages(string languagename)
         {
             LanguageInfo resultLanguageInfo = null;
-            foreach (LanguageInfo Lang in CalviRa.AllLanguages.ToArray())
+            foreach (LanguageInfo lang in CalviRa.AllLanguages.ToArray())
             {
-                if (Lang.LanguageName == languagename)
+                if (lang.LanguageName == languagename)
                 {
-                    resultLanguageInfo = Lang;
+                    resultLanguageInfo = lang;
                 }
             }
             return resultLanguageInfo;
@@ -526,8 +526,8 @@ namespace AbSettings
                     currentProcess.Dispose();
                 }
 
-                bool isInTestOrDesignMode = _processName.Contains("nunit-agent") || _processName == "jetbrains.resharper.taskrunner.clr4.msil";
-                return isInTestOrDesignMode;
+                bool isInUnitTestMode = _processName.Contains("nunit-agent") || _processName == "jetbrains.resharper.taskrunner.clr4.msil";
+                return isInUnitTestMode;
             }
         }
 
@@ -753,18 +753,18 @@ namespace AbSettings
 
         public static IKeyValueStore<SettingEntry> Store
         {
-            get { return Sk as IKeyValueStore<SettingEntry>; }
+            get { return Sk; }
 
             
         }
 
         public static DateTime GetVersionInstallDate()
         {
-            var installDateTime = Sk.GetEntry("UpdaterInstallDate");
+            var installDateEntry = Sk.GetEntry("UpdaterInstallDate");
             var version = Sk.GetValue("UpdaterInstallVersion", "");
-            if(!string.IsNullOrEmpty(version) && version.Equals(G.S.AppVersion) && (installDateTime != null) && installDateTime.DateValue != null )
+            if(!string.IsNullOrEmpty(version) && version.Equals(G.S.AppVersion) && (installDateEntry != null) && installDateEntry.DateValue != null )
             {
-                return installDateTime.DateValue.Value;
+                return installDateEntry.DateValue.Value;
             }
             DateTime now = DateTime.Now;
             Sk.SetEntry("UpdaterInstallDate", now);

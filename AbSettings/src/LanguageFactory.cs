@@ -21,9 +21,9 @@ namespace AbSettings
 
         public static bool storeReferenceForSerialization = false;
 
-        private static string[] GetProperyNamesFromType(Type T)
+        private static string[] GetPropertyNamesFromType(Type type)
         {
-            PropertyInfo[] properties = T.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            PropertyInfo[] properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             int size = properties.Length;
             string[] propertyNames = new string[size];
             for (int i = 0; i < size; i++)
@@ -36,23 +36,23 @@ namespace AbSettings
         /// <summary>
         /// Fills the Language Properties, called Lang-Items in this class within an instance.
         /// </summary>
-        /// <param name="T"></param>
+        /// <param name="type"></param>
         /// <param name="instanceOfThisTypeToGetFilled"></param>
         /// <param name="prefixNamespace"></param>
-        public static void FillInstance(Type T, object instanceOfThisTypeToGetFilled, String prefixNamespace)
+        public static void FillInstance(Type type, object instanceOfThisTypeToGetFilled, String prefixNamespace)
         {
-            string[] propertyNames = GetProperyNamesFromType(T);
-            Fill(T, propertyNames, prefixNamespace, instanceOfThisTypeToGetFilled);
+            string[] propertyNames = GetPropertyNamesFromType(type);
+            Fill(type, propertyNames, prefixNamespace, instanceOfThisTypeToGetFilled);
         }
 
         /// <summary>
         /// Fills the Language Properties, called Lang-Items in this class within an instance.
         /// </summary>
-        /// <param name="T"></param>
+        /// <param name="type"></param>
         /// <param name="propertyNames"></param>
         /// <param name="prefixNamespace"></param>
         /// <param name="instanceToGetFilled"></param>
-        private static void Fill(Type T, string[] propertyNames, String prefixNamespace, object instanceToGetFilled)
+        private static void Fill(Type type, string[] propertyNames, String prefixNamespace, object instanceToGetFilled)
         {
             string entryName = string.Empty;
             try
@@ -60,15 +60,11 @@ namespace AbSettings
                 foreach (string entry in propertyNames)
                 {
                     entryName = entry;
-                    PropertyInfo prop = T.GetProperty(entryName);
-                    bool XMLElement = (prop.PropertyType == typeof(string) && prop.GetSetMethod() != null);
+                    PropertyInfo prop = type.GetProperty(entryName);
+                    bool isSettableString = (prop.PropertyType == typeof(string) && prop.GetSetMethod() != null);
 
-                    if (XMLElement)
+                    if (isSettableString)
                     {
-                        if (entryName == "UpdateIsAvailable")
-                        {
-                            G.log();
-                        }
                         string entryValue = string.Empty;
                         if (G.Language != null)
                         {
@@ -81,14 +77,14 @@ namespace AbSettings
 
                         if (String.IsNullOrEmpty(entryValue))
                         {
-                            object[] propertyAttributes = T.GetProperty(entryName).GetCustomAttributes(typeof(DefaultValueAttribute), false);
-                            object[] propertyAttributesGer = T.GetProperty(entryName).GetCustomAttributes(typeof(GermanAttribute), false);
+                            object[] propertyAttributes = type.GetProperty(entryName).GetCustomAttributes(typeof(DefaultValueAttribute), false);
+                            object[] propertyAttributesGer = type.GetProperty(entryName).GetCustomAttributes(typeof(GermanAttribute), false);
                             if (propertyAttributes.Length == 0 && propertyAttributesGer.Length == 0)
                             {
                                 G.log(String.Format("PROPERTY {0} NOT SET AND DOESN'T HAVE ANY ATTRIBUTE DEFAULTS!", entryName));
                                 continue;
                             }
-                            ExecutePropertySetterViaReflection(T, entryName, instanceToGetFilled);
+                            ExecutePropertySetterViaReflection(type, entryName, instanceToGetFilled);
                         }
 
                         entryName = string.Empty;
@@ -101,7 +97,7 @@ namespace AbSettings
                 G.log(" or you have a string not defined in your default.lang file, or via an Attribute");
                 G.log(ex.Message);
                 G.log(ex.StackTrace);
-                ExecutePropertySetterViaReflection(T, entryName, instanceToGetFilled);
+                ExecutePropertySetterViaReflection(type, entryName, instanceToGetFilled);
             }
         }
 
@@ -121,10 +117,10 @@ namespace AbSettings
             return G.Language.LanguageCultureName.ToLower();
         }
 
-        private static void ExecutePropertySetterViaReflection(Type T, string propertyName, object instanceToGetFilled)
+        private static void ExecutePropertySetterViaReflection(Type type, string propertyName, object instanceToGetFilled)
         {
-            object[] propertyAttributes = T.GetProperty(propertyName).GetCustomAttributes(typeof(DefaultValueAttribute), false);
-            object[] propertyAttributesGer = T.GetProperty(propertyName).GetCustomAttributes(typeof(GermanAttribute), false);
+            object[] propertyAttributes = type.GetProperty(propertyName).GetCustomAttributes(typeof(DefaultValueAttribute), false);
+            object[] propertyAttributesGer = type.GetProperty(propertyName).GetCustomAttributes(typeof(GermanAttribute), false);
             // we have an attribute with the 'default' value
             // let's invoke it
             string localeDefaultValue = String.Empty;
@@ -135,7 +131,7 @@ namespace AbSettings
                 localeDefaultValue = attr != null ? (string)attr.Value : String.Empty;
             }
 
-            if (((object[])propertyAttributesGer).Length == 1)
+            if (propertyAttributesGer.Length == 1)
             {
                 var germanAttr = ((GermanAttribute)propertyAttributesGer[0]);
                 germanDefaultValue = germanAttr != null ? germanAttr.Value : localeDefaultValue;
@@ -145,17 +141,17 @@ namespace AbSettings
             if (!String.IsNullOrEmpty(defaultValue))
             {
                 G.log(String.Format("PROPERTY {0} NOT SET! Replacing with DefaultValue {1}", propertyName, defaultValue));
-                T.GetProperty(propertyName).SetValue(instanceToGetFilled, defaultValue, null);
+                type.GetProperty(propertyName).SetValue(instanceToGetFilled, defaultValue, null);
             }
         }
 
         public static void LocalizeVMFields(INotifyPropertyChanged viewModel, Type languageClassType, Dictionary<string, string> viewModelPropertyNameVsLanguageKeys)
         {
             string abcoreNamespace = null;
-            string namespace_ = languageClassType.Namespace;
-            if (!String.IsNullOrEmpty(namespace_))
+            string languageNamespace = languageClassType.Namespace;
+            if (!String.IsNullOrEmpty(languageNamespace))
             {
-                if (namespace_.Contains(".")) throw new ApplicationException("Namespace of the target class should not contain a '.'");
+                if (languageNamespace.Contains(".")) throw new ApplicationException("Namespace of the target class should not contain a '.'");
                 abcoreNamespace = AbCoreNamespacePrefix + languageClassType.Namespace + ".";
             }
 
@@ -214,7 +210,7 @@ namespace AbSettings
             string targetFilePath = default(string), 
             bool preserveEntriesFromFile = false)
         {
-            string[] languageProperties = GetProperyNamesFromType(languageType);
+            string[] languageProperties = GetPropertyNamesFromType(languageType);
             CalviRa.LanguageInfo loadedLanguageFile = ExtractLanguageFileInfo(new System.IO.FileInfo(languageFilePath));
             Dictionary<string, string> writeableEntries = new Dictionary<string, string>();
             int changedEntries = 0;
@@ -241,7 +237,7 @@ namespace AbSettings
                         if (loadedLanguageFile.LanguageCultureName != "de")
                         {
                             DefaultValueAttribute defaultAttribute = ((DefaultValueAttribute)propertyAttributes[0]);
-                            string defaultvalue = (string)((DefaultValueAttribute)defaultAttribute).Value;
+                            string defaultvalue = (string)defaultAttribute.Value;
                             if (loadedEntryValue != defaultvalue)
                                 changedEntries++;
 
@@ -321,8 +317,8 @@ namespace AbSettings
                         lng.Entries[kv.Key] = kv.Value;
                     }
                 }
-                string targetDestitantion = @"../../default.lang";
-                CalviRa.CalviRa.WriteToFile(lng, targetDestitantion);
+                string targetPath = @"../../default.lang";
+                CalviRa.CalviRa.WriteToFile(lng, targetPath);
             }
         }
 
@@ -358,74 +354,74 @@ namespace AbSettings
                 loadedlng.Version = 1;
             }
 
-            List<string> transs = new List<string>();
-            string tmp = null;
+            List<string> translators = new List<string>();
+            string translator = null;
             if (entries.ContainsKey("CalviRa.SpecialInfo.Translator1"))
             {
-                tmp = entries["CalviRa.SpecialInfo.Translator1"];
+                translator = entries["CalviRa.SpecialInfo.Translator1"];
 
-                if (tmp != null && tmp.Trim().Length > 0)
+                if (translator != null && translator.Trim().Length > 0)
                 {
-                    transs.Add(tmp.Trim());
+                    translators.Add(translator.Trim());
                 }
             }
             if (entries.ContainsKey("CalviRa.SpecialInfo.Translator2"))
             {
-                tmp = entries["CalviRa.SpecialInfo.Translator2"];
+                translator = entries["CalviRa.SpecialInfo.Translator2"];
 
-                if (tmp != null && tmp.Trim().Length > 0)
+                if (translator != null && translator.Trim().Length > 0)
                 {
-                    transs.Add(tmp.Trim());
+                    translators.Add(translator.Trim());
                 }
             }
             if (entries.ContainsKey("CalviRa.SpecialInfo.Translator3"))
             {
-                tmp = entries["CalviRa.SpecialInfo.Translator3"];
+                translator = entries["CalviRa.SpecialInfo.Translator3"];
 
-                if (tmp != null && tmp.Trim().Length > 0)
+                if (translator != null && translator.Trim().Length > 0)
                 {
-                    transs.Add(tmp.Trim());
+                    translators.Add(translator.Trim());
                 }
             }
             if (entries.ContainsKey("CalviRa.SpecialInfo.Translator4"))
             {
-                tmp = entries["CalviRa.SpecialInfo.Translator4"];
+                translator = entries["CalviRa.SpecialInfo.Translator4"];
 
-                if (tmp != null && tmp.Trim().Length > 0)
+                if (translator != null && translator.Trim().Length > 0)
                 {
-                    transs.Add(tmp.Trim());
+                    translators.Add(translator.Trim());
                 }
             }
             if (entries.ContainsKey("CalviRa.SpecialInfo.Translator5"))
             {
-                tmp = entries["CalviRa.SpecialInfo.Translator5"];
+                translator = entries["CalviRa.SpecialInfo.Translator5"];
 
-                if (tmp != null && tmp.Trim().Length > 0)
+                if (translator != null && translator.Trim().Length > 0)
                 {
-                    transs.Add(tmp.Trim());
+                    translators.Add(translator.Trim());
                 }
             }
 
-            loadedlng.Translators = transs.ToArray();
+            loadedlng.Translators = translators.ToArray();
             return loadedlng;
         }
 
         /// <summary>
-        /// Gets the locale language entry value for T.propertyName or retrieves it or returns null
+        /// Gets the locale language entry value for type.propertyName or retrieves it or returns null
         /// </summary>
-        /// <param name="T">
+        /// <param name="type">
         /// The designated Language Class as Type for reflection.
         /// </param>
         /// <param name="propertyName">
         /// The name of the libe from the designated Language Class (static)
         /// </param>
         /// <returns></returns>
-        public static string GetLocalization(Type T, string propertyName, string prefixNamespace = "")
+        public static string GetLocalization(Type type, string propertyName, string prefixNamespace = "")
         {
             string entryValue = null;
-            if (T != null && String.IsNullOrEmpty(prefixNamespace))
+            if (type != null && String.IsNullOrEmpty(prefixNamespace))
             {
-                FieldInfo prefixField = T.GetField("Prefix");
+                FieldInfo prefixField = type.GetField("Prefix");
 
                 if (prefixField != null)
                 {
@@ -448,17 +444,17 @@ namespace AbSettings
             {
                 return entryValue;
             }
-            if (T == null) return null;
-            PropertyInfo prop = T.GetProperty(propertyName);
+            if (type == null) return null;
+            PropertyInfo prop = type.GetProperty(propertyName);
 
             if (prop == null) return null;
 
-            bool XMLElement = (prop.PropertyType == typeof(string));
+            bool isString = (prop.PropertyType == typeof(string));
 
-            if (!XMLElement) return null;
+            if (!isString) return null;
 
-            object[] propertyAttributes = T.GetProperty(propertyName).GetCustomAttributes(typeof(DefaultValueAttribute), false);
-            object[] propertyAttributesGer = T.GetProperty(propertyName).GetCustomAttributes(typeof(GermanAttribute), false);
+            object[] propertyAttributes = type.GetProperty(propertyName).GetCustomAttributes(typeof(DefaultValueAttribute), false);
+            object[] propertyAttributesGer = type.GetProperty(propertyName).GetCustomAttributes(typeof(GermanAttribute), false);
 
             string germanDefaultValue = null,
                 localeDefaultValue = null;

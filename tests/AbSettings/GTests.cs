@@ -33,7 +33,7 @@ namespace Tests.AbSettings
         protected static void ResetG()
         {
             G.Sk = null; G.s_bugReporter = null; G.LogHistory.Clear();
-            foreach (var f in new[] { "s_language", "_m_aft", "_affiliate" }) typeof(G).GetField(f, Priv).SetValue(null, null);
+            foreach (var f in new[] { "s_language", "s_calviRa", "_affiliate" }) typeof(G).GetField(f, Priv).SetValue(null, null);
             foreach (var e in typeof(G).GetEvents()) typeof(G).GetField(e.Name, Priv).SetValue(null, null);
         }
 

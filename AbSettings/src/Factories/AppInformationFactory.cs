@@ -35,8 +35,8 @@ namespace AbSettings.Factories
                         appInformation.KeyValues.Add(sprop.Name, sprop.DefaultValue as string);
                     }
 
-                    Type type2 = typeof(AbSettings.Properties.Settings);
-                    if (type2.GetProperty(sprop.Name) != null)
+                    Type settingsType = typeof(AbSettings.Properties.Settings);
+                    if (settingsType.GetProperty(sprop.Name) != null)
                     {
                         System.Reflection.PropertyInfo prop = typeof(AbSettings.Properties.Settings).GetProperty(sprop.Name);
 
