@@ -17,32 +17,32 @@ namespace AlbeLix
         
         static WindowsVersionInfo()
         {
-            string ServicePack = string.Empty;
-            string VersionC = string.Empty;
-            string Sp = null;
-            UInt16 Ost = 0;
+            string otherTypeDescription = string.Empty;
+            string versionText = string.Empty;
+            string servicePack = null;
+            UInt16 osType = 0;
             try
             {
                 ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT Caption, CSDVersion, OSType, OtherTypeDescription, Version FROM Win32_OperatingSystem"); 
                 foreach (ManagementObject managementObject in mos.Get())
                 {       
-                    ServicePack = managementObject["OtherTypeDescription"] != null ?  managementObject["OtherTypeDescription"].ToString() : null;
-                    VersionC = managementObject["Version"].ToString();
-                    Sp = managementObject["CSDVersion"] != null ? managementObject["CSDVersion"].ToString() : null;
-                    Ost = UInt16.Parse(managementObject["OSType"].ToString());
+                    otherTypeDescription = managementObject["OtherTypeDescription"] != null ?  managementObject["OtherTypeDescription"].ToString() : null;
+                    versionText = managementObject["Version"].ToString();
+                    servicePack = managementObject["CSDVersion"] != null ? managementObject["CSDVersion"].ToString() : null;
+                    osType = UInt16.Parse(managementObject["OSType"].ToString());
                     VersionString = managementObject["Caption"].ToString();
                 }
 
-                String[] Vers = VersionC.Split('.');
-                Int32 MajorVersion = Int32.Parse(Vers[0]);
-                Int32 MinorVersion = Int32.Parse(Vers[1]);
-                Int32 BuildVersion = Int32.Parse(Vers[2]);
-                MajorMinorVersion = MajorVersion + "." + MinorVersion;
+                String[] versionParts = versionText.Split('.');
+                Int32 majorVersion = Int32.Parse(versionParts[0]);
+                Int32 minorVersion = Int32.Parse(versionParts[1]);
+                Int32 buildVersion = Int32.Parse(versionParts[2]);
+                MajorMinorVersion = majorVersion + "." + minorVersion;
 
-                switch (Ost)
+                switch (osType)
                 {
                     case 17:
-                        switch (MinorVersion)
+                        switch (minorVersion)
                         {
                             case 10:
                                 Version = WindowsVersion.Win98;
@@ -53,13 +53,13 @@ namespace AlbeLix
                         }
                         break;
                     case 18:
-                        switch (MajorVersion)
+                        switch (majorVersion)
                         {
                             case 4:
                                 Version = WindowsVersion.WinNT;
                                 break;
                             case 5:
-                                switch (MinorVersion)
+                                switch (minorVersion)
                                 {
                                     case 0: Version = WindowsVersion.Win2000; break;
                                     case 1: Version = WindowsVersion.WinXP; break;
@@ -67,7 +67,7 @@ namespace AlbeLix
                                 }
                                 break;
                             case 6:
-                                switch (MinorVersion)
+                                switch (minorVersion)
                                 {
                                     case 0: Version = WindowsVersion.WinVista; break;
                                     case 1: Version = WindowsVersion.Win7; break;
@@ -76,7 +76,7 @@ namespace AlbeLix
                                 }
                                 break;
                             case 10:
-                                switch (MinorVersion)
+                                switch (minorVersion)
                                 {
                                     case 0: Version = WindowsVersion.Win10; break;
                                 }
@@ -88,10 +88,10 @@ namespace AlbeLix
                         break;
                 }
                 VersionString += ", " + WindowsVersionInfo.Bitness();
-                if (!string.IsNullOrEmpty(ServicePack))
-                    VersionString += ", Revision " + ServicePack;
-                if (!string.IsNullOrEmpty(Sp))
-                    VersionString += ", " + Sp;
+                if (!string.IsNullOrEmpty(otherTypeDescription))
+                    VersionString += ", Revision " + otherTypeDescription;
+                if (!string.IsNullOrEmpty(servicePack))
+                    VersionString += ", " + servicePack;
                 if (VersionString == "")
                 {
                     VersionString = "Unknown Windows-Version";
@@ -108,10 +108,10 @@ namespace AlbeLix
 
         internal static WindowsVersionBitness Bitness()
         {
-            StringBuilder sbSystemRoot = new StringBuilder(260);
-            uint cntSystemRoot = GetSystemWow64Directory(sbSystemRoot, 260);
+            StringBuilder wow64Directory = new StringBuilder(260);
+            uint wow64DirectoryLength = GetSystemWow64Directory(wow64Directory, 260);
 
-            if (cntSystemRoot > 0)
+            if (wow64DirectoryLength > 0)
             {
                 return WindowsVersionBitness.x64bit;
             }
@@ -124,10 +124,10 @@ namespace AlbeLix
 
         public static bool is64bit()
         {
-            StringBuilder sbSystemRoot = new StringBuilder(260);
-            uint cntSystemRoot = GetSystemWow64Directory(sbSystemRoot, 260);
+            StringBuilder wow64Directory = new StringBuilder(260);
+            uint wow64DirectoryLength = GetSystemWow64Directory(wow64Directory, 260);
 
-            if (cntSystemRoot > 0)
+            if (wow64DirectoryLength > 0)
             {
                 return true;
             }

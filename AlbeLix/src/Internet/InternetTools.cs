@@ -38,7 +38,7 @@ namespace AlbeLix.Internet
         /// Static guard, shared by all callers of DownloadURL, that allows exactly one recursive
         /// retry after a local proxy failure. Every exit path of DownloadURL resets it to false.
         /// </summary>
-        private static bool retryBecauseOfPossibleProxyProble;
+        private static bool retryBecauseOfPossibleProxyProblem;
         /// <summary>
         /// Mirrors the wininet connection flags, so one state can combine several bits; for example
         /// LAN plus CONFIGURED reads as 0x42.
@@ -60,8 +60,8 @@ namespace AlbeLix.Internet
         /// </summary>
         [DllImport("wininet.dll", CharSet = CharSet.Auto)]
         private static extern bool InternetGetConnectedState(
-            ref ConnectionState Description,
-            int ReservedValue);
+            ref ConnectionState flags,
+            int reserved);
 
         /// <summary>
         /// True only when the text parses as an absolute URI. A relative string such as
@@ -217,11 +217,11 @@ namespace AlbeLix.Internet
         {
             try
             {
-                var request = new WebClient();
+                var client = new WebClient();
                 try
                 {
-                    string result = request.DownloadString(webaddress);
-                    retryBecauseOfPossibleProxyProble = false;
+                    string result = client.DownloadString(webaddress);
+                    retryBecauseOfPossibleProxyProblem = false;
                     return result;
                 }
                 catch (WebException e)
@@ -231,15 +231,15 @@ namespace AlbeLix.Internet
                         // The static flag lets this branch recurse only once: the nested call sees
                         // the flag set and falls through to the mirror logic instead of recursing
                         // again.
-                        if (e.InnerException.Message.Contains("127.0.0.1:") && !retryBecauseOfPossibleProxyProble)
+                        if (e.InnerException.Message.Contains("127.0.0.1:") && !retryBecauseOfPossibleProxyProblem)
                         {
-                            retryBecauseOfPossibleProxyProble = true;
+                            retryBecauseOfPossibleProxyProblem = true;
                             return DownloadURL(webaddress);
                         }
                     }
                     // Cleared before the mirror attempts, so that a later, unrelated call can use
                     // the proxy retry again.
-                    retryBecauseOfPossibleProxyProble = false;
+                    retryBecauseOfPossibleProxyProblem = false;
                     // retry in case of Obrotia:
                     if (webaddress.Contains("obrotia.") && !webaddress.Contains("@obrotia.de"))
                     {
@@ -249,8 +249,7 @@ namespace AlbeLix.Internet
                         // mail domain; the same WebClient is reused for both mirror attempts.
                         try
                         {
-                            string result = request.DownloadString(webaddress);
-                            return result;
+                            return client.DownloadString(webaddress);
                         }
                         catch (WebException)
                         {
@@ -260,8 +259,7 @@ namespace AlbeLix.Internet
                                 try
                                 {
                                     webaddress = webaddress.Replace("obrotia2.", "obrotia3.");
-                                    string result = request.DownloadString(webaddress);
-                                    return result;
+                                    return client.DownloadString(webaddress);
                                 }
                                 catch (WebException)
                                 {
@@ -275,7 +273,7 @@ namespace AlbeLix.Internet
                 }
                 catch (Exception)
                 {
-                    retryBecauseOfPossibleProxyProble = false;
+                    retryBecauseOfPossibleProxyProblem = false;
                     return null;
                 }
             }
@@ -286,7 +284,7 @@ namespace AlbeLix.Internet
             {
                 // Runs on every exit, including after the recursive retry returns, so the flag is
                 // never left set.
-                retryBecauseOfPossibleProxyProble = false;
+                retryBecauseOfPossibleProxyProblem = false;
             }
             return null;
         }
@@ -335,10 +333,10 @@ namespace AlbeLix.Internet
                 try
                 {
                     // DNSCheck
-                    IPHostEntry Host = Dns.GetHostEntry("www.google.com");
-                    if (Host.AddressList != null)
+                    IPHostEntry host = Dns.GetHostEntry("www.google.com");
+                    if (host.AddressList != null)
                     {
-                        if (Host.AddressList.Length > 0)
+                        if (host.AddressList.Length > 0)
                         {
                             return true;
                         }
@@ -410,8 +408,8 @@ namespace AlbeLix.Internet
             // failures, gives false.
             try
             {
-                var request = new WebClient();
-                var result = request.DownloadString("https://www.obrotia.de/IsObrotiaOnline.txt");
+                var client = new WebClient();
+                var result = client.DownloadString("https://www.obrotia.de/IsObrotiaOnline.txt");
                 if (result == "yes")
                     return true;
             }
@@ -450,21 +448,21 @@ namespace AlbeLix.Internet
 
             try
             {
-                var regex = @"^([\w-\.%]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([\w-]+\.)+))([a-zA-Z]{2,13}|[0-9]{1,3})(\]?)$";
+                var pattern = @"^([\w-\.%]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([\w-]+\.)+))([a-zA-Z]{2,13}|[0-9]{1,3})(\]?)$";
                 // vor jeglichen plus einschub abschneiden:
-                int indexof = email.IndexOf("@");
+                int indexOfAt = email.IndexOf("@");
                 // Also rejects an '@' in the first position, where the local part would be empty.
-                if (indexof <= 0)
+                if (indexOfAt <= 0)
                     return false; // es gibt keinen @
                 // nur falls man das plus vor dem @ hat abschneiden!
                 // name+like+that@hotmail.com
-                if (email.Substring(0, indexof).Contains("+"))
+                if (email.Substring(0, indexOfAt).Contains("+"))
                 {
-                    int indexofplus = email.Substring(0, indexof).IndexOf("+");
-                    var mail = email.Substring(0, indexofplus) + email.Substring(indexof);
-                    return Regex.IsMatch(mail, regex);
+                    int indexOfPlus = email.Substring(0, indexOfAt).IndexOf("+");
+                    var mail = email.Substring(0, indexOfPlus) + email.Substring(indexOfAt);
+                    return Regex.IsMatch(mail, pattern);
                 }
-                return Regex.IsMatch(email, regex);
+                return Regex.IsMatch(email, pattern);
             }
             catch (Exception)
             {

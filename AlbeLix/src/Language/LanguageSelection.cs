@@ -247,9 +247,9 @@ namespace AlbeLix.Language
         public const string CULTURE_DEFAULT = "en";
         public const string SUBCULTURE_DEFAULT = "US";
         // object variables
-        private string culture = "en";
-        private string language = "English - United States [en-US]";
-        private string subculture = "US";
+        private string culture = CULTURE_DEFAULT;
+        private string language = LANGUAGE_DEFAULT;
+        private string subculture = SUBCULTURE_DEFAULT;
 
         public string Culture
         {
@@ -387,19 +387,17 @@ namespace AlbeLix.Language
         {
             string selectedLanguage=null;
             string candidateCulture, candidateSubCulture;
-            foreach (string candidateKwnownLanguage in possibleLanguages)
+            foreach (string candidateKnownLanguage in possibleLanguages)
             {
-                candidateCulture="";
-                candidateSubCulture = "";
-                candidateCulture = ExtractCulture(candidateKwnownLanguage);  
-                candidateSubCulture=ExtractSubCulture(candidateKwnownLanguage);
+                candidateCulture = ExtractCulture(candidateKnownLanguage);  
+                candidateSubCulture=ExtractSubCulture(candidateKnownLanguage);
                 if (selectedLanguage == null && candidateCulture.Equals(culture))
-                    selectedLanguage = candidateKwnownLanguage;
+                    selectedLanguage = candidateKnownLanguage;
                 // Only runs for a non-empty subculture, and unlike the fallback test it is not
                 // limited to the first hit, so the last full match in the list wins.
                 if (subculture.Length > 0 && candidateCulture.Equals(culture) &&
                      candidateSubCulture.Equals(subculture))
-                    selectedLanguage = candidateKwnownLanguage;
+                    selectedLanguage = candidateKnownLanguage;
             }
             return selectedLanguage;
         }

@@ -43,8 +43,7 @@ namespace AlbeLix.Language
         /// </summary>
         public override Object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, Object value)
         {
-            var customcurrent = new LanguageSelection(value.ToString());
-            return customcurrent;
+            return new LanguageSelection(value.ToString());
         }
 
         /// <summary>
