@@ -100,7 +100,7 @@ namespace CalviRa
             List<string> checkDirectories = new List<string>();
             if (additionalDirectory != null && additionalDirectory.Length > 0)
             {
-                string newAdditionalDirectory = (string)additionalDirectory.Clone();
+                string newAdditionalDirectory = additionalDirectory;
                 // Appends a backslash unless the path already ends with either separator, so the
                 // lang suffix below forms dir\lang rather than dirlang.
                 if (!newAdditionalDirectory.EndsWith("\\") && !newAdditionalDirectory.EndsWith("/"))
@@ -302,11 +302,11 @@ namespace CalviRa
             try
             {
                 log.Info("Analyzing File: " + info.Name);
-                XmlSerializer x = new XmlSerializer(typeof(LanguageInfo));
+                XmlSerializer serializer = new XmlSerializer(typeof(LanguageInfo));
                 LanguageInfo linfo;
                 using (StreamReader sr = info.OpenText())
                 {
-                    linfo = x.Deserialize(sr) as LanguageInfo;
+                    linfo = serializer.Deserialize(sr) as LanguageInfo;
                 }
                 // File name and folder come from where the file was read, so WriteToFile(li)
                 // writes it back to the same place.
@@ -407,15 +407,15 @@ namespace CalviRa
         /// culture name and subculture name match a language file.</returns>
         public bool HasLocalLanguage()
         {
-            string Culturename = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.ToLower();
-            string SubCulturename = null;
+            string cultureName = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.ToLower();
+            string subcultureName = null;
             // If the UI culture name has no dash, for example de, the second index throws and is
-            // swallowed, leaving Culturename as de from the first assignment and SubCulturename
+            // swallowed, leaving cultureName as de from the first assignment and subcultureName
             // null.
             try
             {
-                Culturename = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Split('-')[0].ToLower();
-                SubCulturename = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Split('-')[1].ToLower();
+                cultureName = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Split('-')[0].ToLower();
+                subcultureName = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Split('-')[1].ToLower();
             }
             catch (Exception)
             {
@@ -428,17 +428,17 @@ namespace CalviRa
                 // guess is null, the NullReferenceException is caught and false is returned.
                 LanguageInfo langInfo = GetBestLanguageAutoGuess();
 
-                if (!langInfo.LanguageCultureName.ToLower().Equals((Culturename).ToLower()))
+                if (!langInfo.LanguageCultureName.ToLower().Equals((cultureName).ToLower()))
                     return false;
                 // A UI culture without a subculture counts as matched only by a language whose
                 // subculture is null or empty.
-                if (SubCulturename == null && langInfo.LanguageSubcultureName == null)
+                if (subcultureName == null && langInfo.LanguageSubcultureName == null)
                     return true;
-                if (SubCulturename==null && langInfo.LanguageSubcultureName.Equals(""))
+                if (subcultureName==null && langInfo.LanguageSubcultureName.Equals(""))
                     return true;
-                if (SubCulturename == null)
+                if (subcultureName == null)
                     return false;
-                if (!langInfo.LanguageSubcultureName.ToLower().Equals((SubCulturename.ToLower())))
+                if (!langInfo.LanguageSubcultureName.ToLower().Equals((subcultureName.ToLower())))
                     return false;
                 return true;
             }
@@ -456,25 +456,24 @@ namespace CalviRa
         /// <returns></returns>
         public LanguageInfo GetBestLanguageAutoGuess()
         {
-            string Culturename = null;
-            string SubCulturename = null;            
+            string cultureName = null;
+            string subcultureName = null;            
             // The UI culture name is split at dashes; the first part becomes the culture and the
             // second, if present, the subculture, both lower-cased, and any further parts are
             // ignored.
             try
             {
-                Culturename = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.ToLower();
                 string[] strArr = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Split('-');
-                Culturename = strArr[0].ToLower();
+                cultureName = strArr[0].ToLower();
                 if (strArr.Length > 1)
-                    SubCulturename = System.Threading.Thread.CurrentThread.CurrentUICulture.Name.Split('-')[1].ToLower();
+                    subcultureName = strArr[1].ToLower();
             }
             catch (Exception)
             {
             }
             // Fuzzy lookup, so a de-CH UI culture can still yield a neutral de file or the first
             // de file loaded.
-            LanguageInfo linf = GetLanguage(Culturename, SubCulturename, false);
+            LanguageInfo linf = GetLanguage(cultureName, subcultureName, false);
 
 
             // When nothing matches, English is tried, then the first loaded language; null comes
@@ -505,18 +504,18 @@ namespace CalviRa
             LanguageInfo linf = null;
 
 
-            SettingEntry se = sk.GetEntry(Constants.SETTINGS_CALVIRA_CULTUREKEY);
-            SettingEntry se2 = sk.GetEntry(Constants.SETTINGS_CALVIRA_SUBCULTUREKEY);
+            SettingEntry cultureEntry = sk.GetEntry(Constants.SETTINGS_CALVIRA_CULTUREKEY);
+            SettingEntry subcultureEntry = sk.GetEntry(Constants.SETTINGS_CALVIRA_SUBCULTUREKEY);
 
-            if (se != null)
+            if (cultureEntry != null)
             {
                 string subculture = null;
-                if (se2 != null)
-                    subculture = se2.Value;
+                if (subcultureEntry != null)
+                    subculture = subcultureEntry.Value;
                 // Asks for an exact match, so a saved de/CH returns null when only de/DE exists,
                 // unlike the fuzzy UI guess; a saved culture without a subculture still gets the
                 // neutral-first culture search.
-                linf = GetLanguage(se.Value, subculture, true);
+                linf = GetLanguage(cultureEntry.Value, subculture, true);
             }
             return linf;
         }
@@ -685,10 +684,10 @@ namespace CalviRa
 
             // An existing file is overwritten. IO and serialization exceptions are not caught here
             // and reach the caller, so true is the only value returned.
-            XmlSerializer x = new XmlSerializer(typeof(LanguageInfo));
+            XmlSerializer serializer = new XmlSerializer(typeof(LanguageInfo));
             using (TextWriter writer = new StreamWriter(filename))
             {
-                x.Serialize(writer, li);
+                serializer.Serialize(writer, li);
             }
             return true;
         }

@@ -51,9 +51,8 @@ namespace CalviRa
                 doc.Load(reader);
             }
             XmlNodeList list = doc.GetElementsByTagName("element");
-            foreach (Object n in list)
+            foreach (XmlNode node in list)
             {
-                XmlNode node = (XmlNode)n;
                 if (node.Attributes["key"] != null)
                 {
                     string key = node.Attributes["key"].Value;
@@ -439,12 +438,12 @@ namespace CalviRa
 
         public string GetEntry(string id, string parameter)
         {
-            List<String> liste = new List<string>();
+            List<String> parameterList = new List<string>();
             if (parameter != null)
             {
-                liste.Add(parameter);
+                parameterList.Add(parameter);
             }
-            return this.GetEntryWithListParameter(id, liste);
+            return this.GetEntryWithListParameter(id, parameterList);
         }
 
         public string GetEntry(string id)

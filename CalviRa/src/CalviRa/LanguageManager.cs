@@ -94,9 +94,9 @@ namespace CalviRa
         {
             // Returns a copy, so callers may change the list without altering the loaded
             // languages.
-            List<LanguageInfo> li = new List<LanguageInfo>();
-            li.AddRange(aft.AllLanguages);
-            return li;
+            List<LanguageInfo> languages = new List<LanguageInfo>();
+            languages.AddRange(aft.AllLanguages);
+            return languages;
         }
 
         /// <summary>
