@@ -1,5 +1,5 @@
 /*
- * Issue 8's jobs that hold no WPF type, under Mono: the custom file types' rules, the filter texts,
+ * What ValraRo does that holds no WPF type, under Mono: the custom file types' rules, the filter texts,
  * the program's texts in English and German, and the settings window's model (the shipped language
  * files, a language change, the automatic-updates switch, the version), the settings window's
  * manual update check and its translation editor link. G is reset as for its own

@@ -1,5 +1,5 @@
 /*
- * Issue 9's jobs under Mono: drives scanned through ScanManager on the undelete engine's stand-in
+ * ValraRo's scan and restore under Mono: drives scanned through ScanManager on the undelete engine's stand-in
  * (VALRARO_UNDELETE_ROOT), recycle bin entries paired, the recycle bin listed on the Shell32
  * stand-in (VALRARO_TRASH), chosen rows restored through RestoreManager, and the drive list, size
  * text and XML helpers these rest on. ProcessViewModel is set as the screens set it.
